@@ -1,0 +1,517 @@
+using System;
+using System.Collections.Generic;
+using Softimage.XSIConnector;
+using XSIUI;
+using XSIApplication = Softimage.XSIOM.XSIApplication;
+
+using XSIDataBinder = Tools.XSIDataBinder;
+using XSIBinding = Tools.XSIBinding;
+public class ActionEditor : Base
+  {
+
+    private XSIDataBinder Binder;
+    private Softimage.XSIOM.ActionSource ASource;
+    public bool Define(Softimage.XSIOM.Context in_ctxt)
+    {
+      Softimage.XSIOM.CustomProperty oCustomProperty = null;
+      oCustomProperty = (Softimage.XSIOM.CustomProperty)in_ctxt.Source;
+      oCustomProperty.AddGridParameter("Grid");
+      // DisplayItems is the page size: default 30, range 1 to 250.
+      oCustomProperty.AddParameter2("DisplayItems", (Softimage.XSIOM.siVariantType)3, 30, 1, 0xfa, 1, 100, (Softimage.XSIOM.siParamClassification)32768);
+      // AllItems holds text in the form "shown / total", starting at "0 / 0".
+      oCustomProperty.AddParameter2("AllItems", (Softimage.XSIOM.siVariantType)8, "0 / 0", "", "", "", "", (Softimage.XSIOM.siParamClassification)32768, 2);
+      // CurPage and Pages both allow values from 0 to 1,000,000; Pages, like AllItems, is created
+      // with an extra trailing argument.
+      oCustomProperty.AddParameter2("CurPage", (Softimage.XSIOM.siVariantType)3, 0, 0, 0xf4240, 0, 0xf4240, (Softimage.XSIOM.siParamClassification)32768);
+      oCustomProperty.AddParameter2("Pages", (Softimage.XSIOM.siVariantType)3, 0, 0, 0xf4240, 0, 0xf4240, (Softimage.XSIOM.siParamClassification)32768, 2);
+      oCustomProperty.AddParameter3("EditSearch", (Softimage.XSIOM.siVariantType)8, "", "", "", false, false);
+      oCustomProperty.AddParameter3("EditReplace", (Softimage.XSIOM.siVariantType)8, "", "", "", false, false);
+      oCustomProperty.AddParameter3("FilterName", (Softimage.XSIOM.siVariantType)8, "", null, null, false, true);
+      oCustomProperty.AddParameter3("FilterActive", (Softimage.XSIOM.siVariantType)11, false, false, true, false, false);
+      // FilterExclude holds the text "true" or "false", taken from the Is / Is not combo below,
+      // and not a boolean.
+      oCustomProperty.AddParameter3("FilterExclude", (Softimage.XSIOM.siVariantType)8, "true", null, null, false, false);
+      oCustomProperty.AddParameter3("FilterOperator", (Softimage.XSIOM.siVariantType)8, "Equals", "", "", false, false);
+      oCustomProperty.AddParameter3("FilterValue", (Softimage.XSIOM.siVariantType)8, "ObjectName", "", "", false, false);
+      oCustomProperty.AddParameter3("NameFilters", (Softimage.XSIOM.siVariantType)8, "", "", "", false, false);
+      oCustomProperty.AddParameter3("FiltersMessage", (Softimage.XSIOM.siVariantType)8, "", "", "", false, true);
+      Refresh(oCustomProperty, in_ctxt);
+      return true;
+    }
+    public bool DefineLayout(Softimage.XSIOM.Context in_ctxt)
+    {
+      Softimage.XSIOM.PPGLayout oLayout = null;
+      Softimage.XSIOM.PPGItem oItem = null;
+      oLayout = (Softimage.XSIOM.PPGLayout)in_ctxt.Source;
+      oLayout.Clear();
+
+      //Refresh button
+      oLayout.AddButton("Refresh", "");
+
+      oLayout.AddRow();
+      {
+        // Display current items
+        oItem = oLayout.AddItem("DisplayItems", "Results by page", "Number");
+        oItem.SetAttribute("NoSlider", true);
+        oItem.SetAttribute("CX", 100);
+
+        // Display all items
+        oItem = oLayout.AddItem("AllItems", "/", "edit");
+        oItem.SetAttribute("NoSlider", true);
+        oItem.SetAttribute("CX", 100);
+        oLayout.AddStaticText(" items");
+
+        oLayout.EndRow();
+      }
+
+      oLayout.AddRow();
+      {
+        // Add grid
+        oItem = oLayout.AddItem("Grid", null, null);
+        oItem.SetAttribute("NoLabel", true);
+        oItem.SetAttribute("WidthPercentage", 80);
+
+        oItem = oLayout.AddGroup("Actions", true, 0);
+
+        // Undo/Redo
+        oLayout.AddRow();
+        oLayout.AddButton("Undo", "");
+        oLayout.AddButton("Redo", "");
+        oLayout.EndRow();
+
+        oItem = oLayout.AddGroup("Search and replace", true, 0);
+        oLayout.AddItem("EditSearch", "Search", "edit");
+        oLayout.AddItem("EditReplace", "Replace", "edit");
+        oLayout.AddButton("SearchReplace", "Search & Replace");
+        oLayout.EndGroup();
+
+        oLayout.AddButton("Remove", "Delete item");
+
+        oLayout.AddButton("Sort", "Sort selected column");
+
+        // End  command group
+        oLayout.EndGroup();
+        oItem.SetAttribute("WidthPercentage", 20);
+        oLayout.EndRow();
+
+      }
+
+      // Status
+      oLayout.AddRow();
+      {
+        oItem = oLayout.AddItem("FiltersMessage", "Filters", null);
+        oItem.SetAttribute("WidthPercentage", 65);
+        oLayout.AddItem("FilterActive", "Active", null);
+        oLayout.EndRow();
+      }
+
+      // Result pages
+      oLayout.AddRow();
+      {
+        oLayout.AddButton("PreviousPage", "<- Previous");
+        // Current page number
+        oItem = oLayout.AddItem("CurPage", "Page", "Number");
+        oItem.SetAttribute("NoSlider", true);
+        oItem.SetAttribute("CX", 100);
+
+        // Pages numnber
+        oItem = oLayout.AddItem("Pages", "/", "Number");
+        oItem.SetAttribute("NoSlider", true);
+        oItem.SetAttribute("CX", 100);
+        oLayout.AddStaticText(" pages");
+        oLayout.AddButton("NextPage", "Next  ->");
+        oLayout.EndRow();
+      }
+
+      // Filters
+      oLayout.AddGroup("Filters", true, 0);
+
+      //Filter column
+      oLayout.AddRow();
+      {
+
+        oItem = oLayout.AddGroup("", false, 0);
+        oItem.SetAttribute("NoLabel", true);
+        oLayout.AddButton("GetColumnFilters", "Get filters on selected column");
+        oLayout.AddItem("FilterName", "Active Column ", "");
+        oLayout.EndGroup();
+
+        // List of filters
+        Softimage.XSIOM.PPGItem ListBox = oLayout.AddItem("NameFilters", "Names filters", "ListBox");
+        ListBox.SetAttribute("MultiSelectionListBox", false);
+        ListBox.SetAttribute("CY", 50);
+        ListBox.SetAttribute("NoLabel", true);
+        oItem = oLayout.AddButton("RemoveFilter", "Remove filter");
+        oLayout.EndRow();
+      }
+      oLayout.AddRow();
+      {
+        oItem = oLayout.AddButton("AddFilter", "Add filter");
+        oItem = oLayout.AddItem("FilterExclude", "Value", "Combo");
+        // Combo items alternate between the label shown and the value stored, so "Is" stores
+        // "true".
+        oItem.UIItems = new object[] { "Is", "true", "Is not", "false" };
+        // Filter Operator
+        oItem = oLayout.AddItem("FilterOperator", "", "Combo");
+        // Each stored value, such as "IsBigger", is the operator name the binder receives through
+        // the FilterOperator parameter.
+        oItem.UIItems = new object[] { "equal to", "Equals", "bigger than", "IsBigger", "bigger or equal than", "IsBiggerOrEqual", "smaller than", "IsSmaller", "smaller or equal than", "IsSmallerOrEqual", "containing", "Contains" };
+        oItem.SetAttribute("NoLabel", true);
+
+        // Filter value
+        oItem = oLayout.AddItem("FilterValue", "", "edit");
+        oItem.SetAttribute("NoLabel", true);
+        oLayout.EndRow();
+      }
+
+      // End filter group
+      oLayout.EndGroup();
+      return true;
+    }
+
+    public bool PPGEvent(Softimage.XSIOM.Context in_ctxt)
+    {
+      Softimage.XSIOM.PPGEventContext oContext = (Softimage.XSIOM.PPGEventContext)in_ctxt;
+      Softimage.XSIOM.siPPGEventID eventID = oContext.EventID;
+
+      if (eventID == Softimage.XSIOM.siPPGEventID.siOnInit)
+      {
+        Softimage.XSIOM.CustomProperty oCustomProp01 = (Softimage.XSIOM.CustomProperty)oContext.Source;
+        // The binding is rebuilt when the page opens, so the grid follows whatever action is
+        // selected at that moment.
+        Refresh(oCustomProp01, in_ctxt);
+      }
+      else if (eventID == Softimage.XSIOM.siPPGEventID.siOnClosed)
+      {
+        Softimage.XSIOM.CustomProperty oCustomProp01 = (Softimage.XSIOM.CustomProperty)oContext.Source;
+        Log("OnClosed called for " + oCustomProp01.FullName);
+      }
+      else if (eventID == Softimage.XSIOM.siPPGEventID.siButtonClicked)
+      {
+        Softimage.XSIOM.CustomProperty oCustomProp01 = (Softimage.XSIOM.CustomProperty)oContext.Source;
+        String button = (String)oContext.GetAttribute("Button");
+        switch (button)
+        {
+          case "Refresh":
+            Refresh(oCustomProp01, in_ctxt);
+            break;
+          case "Undo":
+            // When no more undo available, Binder.Undo() function return false
+            if (!Binder.Undo())
+              Error("Nothing to undo !!");
+            break;
+          case "Redo":
+            // When no more redo available, Binder.Redo() function return false
+            if (!Binder.Redo())
+              Error("Nothing to redo !!");
+            break;
+          case "PreviousPage":
+            Binder.PreviousPage();
+            break;
+          case "NextPage":
+            Binder.NextPage();
+            break;
+          case "Remove":
+            Binder.SaveSelection();
+
+            // Get selected cells of next target (remove dupplicates)
+            List<int[]> indices = Binder.Selection.SelectedCells;
+
+            List<int> selectedRows = new List<int>();
+            String selection = "";
+            // Sort selected rows (remove dupplicate and save list)
+            foreach (int[] itemToDelete in indices)
+            {
+
+              // Index 1 of a selected cell is its row; several cells on the same row must produce
+              // one entry, otherwise the same item would be named twice in the remove command.
+              if (!selectedRows.Contains(itemToDelete[1]))
+              {
+                selectedRows.Add(itemToDelete[1]);
+                // Column 1 of a row's Values is the Target column (Active, Target, Type, Source in
+                // that order), so each distinct selected row contributes its target name followed
+                // by a comma, e.g. "a.posx,a.posy,".
+                selection += (String)((Object[])Binder.Rows[itemToDelete[1]].Values)[1] + ",";
+
+              }
+            }
+
+            if (selection != "")
+            {
+              String Cmd = "RemoveActionItem";
+              // The trailing comma is cut off here, which is why the empty selection case must be
+              // caught above: Substring(0, -1) would throw.
+              Object[] cmdArgs = new Object[] { ASource.FullName, selection.Substring(0, selection.Length - 1) };
+              GetXSI().ExecuteCommand(Cmd, cmdArgs);
+              // Items were removed from the action, so the grid source must be rebuilt before the
+              // saved selection is restored.
+              Refresh(oCustomProp01, in_ctxt);
+              Binder.RedoSelection();
+            }
+            else
+            {
+              Error("Please select some cells");
+            }
+            break;
+
+          case "Sort":
+            Binder.SaveSelection();
+
+            // Get selection columns
+            List<int> SortCols = Binder.Selection.SelectedColumns;
+            if (SortCols.Count > 0)
+            {
+              // Get Grid Data
+              Softimage.XSIOM.GridData GD = oCustomProp01.Parameters["Grid"].get_Value(0) as Softimage.XSIOM.GridData;
+
+              // Get Column name
+              string Col = GD.GetColumnLabel(SortCols[0]);
+              // Each press of Sort on the same column switches the binder's sort mode.
+              Binder.ToggleSortMode(Col);
+            }
+            else
+              Error("Please select a column !");
+            break;
+          case "SearchReplace":
+            Binder.SearchReplace();
+            break;
+          case "GetColumnFilters":
+            Binder.GetColumn();
+            // Refresh Listbox items
+            oCustomProp01.PPGLayout["NameFilters"].UIItems = (Object[])Binder.GetFilters((String)oCustomProp01.Parameters["FilterName"].get_Value(0));
+            in_ctxt.SetAttribute("Refresh", true);
+            break;
+          case "AddFilter":
+            String Column = (String)oCustomProp01.Parameters["FilterName"].get_Value(0);
+            Binder.AddFilter(Column);
+            // Refresh Listbox items
+            oCustomProp01.PPGLayout["NameFilters"].UIItems = (Object[])Binder.GetFilters(Column);
+            in_ctxt.SetAttribute("Refresh", true);
+            break;
+          case "RemoveFilter":
+            int NameFilter;
+            // return false if filter value is not a number
+            if (!Int32.TryParse((String)oCustomProp01.Parameters["NameFilters"].get_Value(0), out NameFilter))
+              break;
+
+            String ColName = (String)oCustomProp01.Parameters["FilterName"].get_Value(0);
+            Binder.RemoveFilter(ColName, NameFilter);
+
+            // Refresh Listbox items
+            oCustomProp01.PPGLayout["NameFilters"].UIItems = (Object[])Binder.GetFilters(ColName);
+            in_ctxt.SetAttribute("Refresh", true);
+            break;
+
+        }
+      }
+      else if (eventID == Softimage.XSIOM.siPPGEventID.siParameterChange)
+      {
+        Softimage.XSIOM.Parameter changedParam = (Softimage.XSIOM.Parameter)oContext.Source;
+        Softimage.XSIOM.CustomProperty oCustomProp01 = (Softimage.XSIOM.CustomProperty)changedParam.Parent;
+        String changedParamScriptName = changedParam.ScriptName;
+        switch (changedParamScriptName)
+        {
+          // User change DisplayItems
+          case "DisplayItems":
+            Binder.SetDisplayItems();
+            break;
+          case "CurPage":
+            Binder.SetCurPage();
+            break;
+          case "Grid":
+            // Edits typed into the grid reach the action items through the binder, which calls the
+            // ActionObj setters.
+            Binder.ValueChanged();
+            break;
+          case "FilterActive":
+            Binder.SetFilterActive();
+            break;
+        }
+      }
+      return true;
+    }
+
+    private void Refresh(Softimage.XSIOM.CustomProperty prop, Softimage.XSIOM.Context in_ctxt)
+    {
+      InitBinding((Softimage.XSIOM.GridData)prop.Parameters["Grid"].get_Value(0),
+      prop.PPGLayout["Grid"],
+      prop.Parameters["DisplayItems"],
+      prop.Parameters["AllItems"],
+      prop.Parameters["CurPage"],
+      prop.Parameters["Pages"],
+      prop.Parameters["EditSearch"],
+      prop.Parameters["EditReplace"],
+      prop.Parameters["FilterName"],
+      prop.Parameters["FilterExclude"],
+      prop.Parameters["FilterOperator"],
+      prop.Parameters["FilterValue"],
+      prop.Parameters["FiltersMessage"],
+      prop.Parameters["FilterActive"]);
+      InitXSIBinding();
+      // The page must be redrawn after the binder has rewritten the grid and its paging
+      // parameters.
+      in_ctxt.SetAttribute("Refresh", true);
+    }
+
+
+    private void InitBinding(Softimage.XSIOM.GridData inGrid, Softimage.XSIOM.PPGItem inGridItem, Softimage.XSIOM.Parameter inDisplayItemsParam, Softimage.XSIOM.Parameter inMaxItemsParam, Softimage.XSIOM.Parameter inCurPageParam, Softimage.XSIOM.Parameter inPagesParam,
+      Softimage.XSIOM.Parameter inSearchParam, Softimage.XSIOM.Parameter inReplaceParam, Softimage.XSIOM.Parameter inFilterColumnParam, Softimage.XSIOM.Parameter inFilterExcludeParam, Softimage.XSIOM.Parameter inFilterOperatorParam, Softimage.XSIOM.Parameter inFilterValueParam, Softimage.XSIOM.Parameter inFilterMessageParam, Softimage.XSIOM.Parameter inFilterActiveParam)
+    {
+      if (Binder == null)
+      {
+        // Created only once per editor; later refreshes keep the same binder, so its undo history,
+        // sort mode, filters and paging survive a Refresh.
+        Binder = new XSIDataBinder(inGrid, inGridItem, "Item");
+        // Add 4 columns to Grid
+        Binder.AddColumn("Active", false, typeof(bool));
+        Binder.AddColumn("Target", false, typeof(string));
+        // Type is the only column marked with true here, matching ActionObj.Type, which has no
+        // setter.
+        Binder.AddColumn("Type", true, typeof(string));
+        Binder.AddColumn("Source", false, typeof(string));
+
+        // Init UI 
+        Binder.InitUI(inDisplayItemsParam, inMaxItemsParam, inCurPageParam, inPagesParam);
+      }
+
+      // should be recalled every time we refresh the binding
+
+      // Init Search/Replace & Filters actions
+      Binder.InitSearchReplace(inSearchParam, inReplaceParam);
+      Binder.InitFiltering(inFilterColumnParam, inFilterExcludeParam, inFilterOperatorParam, inFilterValueParam, inFilterMessageParam, inFilterActiveParam);
+    }
+
+    /// <summary>
+    /// Create the data source with items data
+    /// </summary>
+    private void InitXSIBinding()
+    {
+      List<ActionObj> objs = new List<ActionObj>();
+      //Get selected actions
+      XSIApplication xsi = GetXSI();
+      Softimage.XSIOM.XSICollection selObjs = (Softimage.XSIOM.XSICollection)xsi.ExecuteCommand("GetValue", new object[] { "SelectionList" });
+      if (selObjs.Count > 0)
+      {
+        // if first element is an Action Source
+        if (selObjs.get_Items(0) is Softimage.XSIOM.ActionSource)
+        {
+          // Store actionsource to be accessed by search, replace, delete functions
+          ASource = selObjs.get_Items(0) as Softimage.XSIOM.ActionSource;
+
+
+          //For each item in action add a line in Grid
+          foreach (Softimage.XSIOM.AnimationSourceItem item in ASource.SourceItems)
+          {
+            objs.Add(new ActionObj(item));
+
+          }
+        }
+      }
+      // Assigned even when nothing usable is selected, so the grid is cleared rather than left
+      // showing stale items.
+      Binder.Source = objs;
+
+    }
+
+  }
+
+class ActionObj
+{
+  // reference to Action item
+  private Softimage.XSIOM.AnimationSourceItem Item;
+  public ActionObj(Softimage.XSIOM.AnimationSourceItem inItem)
+  {
+    Item = inItem;
+  }
+  public bool Active
+  {
+    get
+    {
+      return Item.Active;
+    }
+    set
+    {
+      Item.Active = value;
+    }
+  }
+  public String Target
+  {
+    get
+    {
+      return Item.Target;
+    }
+    set
+    {
+      Item.Target = value;
+    }
+  }
+  public String Type
+  {
+    get
+    {
+      return Item.Type;
+    }
+  }
+  public String Source
+  {
+    get
+    {
+      try
+      {
+        // Each supported kind of source is turned into one text value for the grid; any other kind
+        // falls through to "Unknown".
+        if (Item.Source is Softimage.XSIOM.StaticSource)
+        {
+          Softimage.XSIOM.StaticSource SS = Item.Source as Softimage.XSIOM.StaticSource;
+          return SS.Value.ToString();
+        }
+        else if (Item.Source is Softimage.XSIOM.FCurve)
+        {
+          return "FCurve";
+        }
+        else if (Item.Source is Softimage.XSIOM.Expression)
+        {
+          Softimage.XSIOM.Expression Exp = Item.Source as Softimage.XSIOM.Expression;
+          return (String)Exp.Parameters["Definition"].get_Value(0);
+        }
+      }
+      catch (Exception)
+      {
+        // Reading some sources throws inside the object model; the grid shows this text instead of
+        // failing the whole row.
+        return "Source not implemented by XSI SDK";
+      }
+      return "Unknown";
+    }
+    set
+    {
+      try
+      {
+        if (Item.Source is Softimage.XSIOM.StaticSource)
+        {
+          Softimage.XSIOM.StaticSource SS = Item.Source as Softimage.XSIOM.StaticSource;
+          // The new text is parsed into the same type the static value already holds, so editing
+          // the cell cannot change that type; a value of any other type is left untouched.
+          switch (SS.Value.GetType().ToString())
+          {
+            case "System.Double":
+              SS.Value = Double.Parse(value);
+              break;
+            case "System.Single":
+              SS.Value = float.Parse(value);
+              break;
+            case "System.Int32":
+              SS.Value = int.Parse(value);
+              break;
+            case "System.Boolean":
+              SS.Value = Boolean.Parse(value);
+              break;
+          }
+        }
+      }
+      catch (Exception)
+      {
+      }
+    }
+  }
+}
