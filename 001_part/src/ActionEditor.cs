@@ -1,11 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Softimage.XSIConnector;
-using XSIUI;
 using XSIApplication = Softimage.XSIOM.XSIApplication;
 
-using XSIDataBinder = Tools.XSIDataBinder;
-using XSIBinding = Tools.XSIBinding;
 public class ActionEditor : Base
   {
 

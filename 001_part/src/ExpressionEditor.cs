@@ -256,7 +256,7 @@ public class ExpressionEditor : Base
 				break;
 			case "GetColumnFilters":
 				Binder.GetColumn();
-				string[] mColFilters = Binder.GetFilters((string)prop.Parameters["FilterName"].Value);
+				object[] mColFilters = Binder.GetFilters((string)prop.Parameters["FilterName"].Value);
 				prop.PPGLayout["NameFilters"].UIItems = mColFilters;
 				// The UIItems of the filter list changed, so the page must be redrawn to show
 				// them.
@@ -265,7 +265,7 @@ public class ExpressionEditor : Base
 			case "AddFilter":
 				string mColName = (string)prop.Parameters["FilterName"].Value;
 				Binder.AddFilter(mColName);
-				string[] mColFilters2 = Binder.GetFilters(mColName);
+				object[] mColFilters2 = Binder.GetFilters(mColName);
 				prop.PPGLayout["NameFilters"].UIItems = mColFilters2;
 				in_ctxt.SetAttribute("Refresh", true);
 				break;
@@ -278,7 +278,7 @@ public class ExpressionEditor : Base
 				{
 					string mColName2 = (string)prop.Parameters["FilterName"].Value;
 					Binder.RemoveFilter(mColName2, mIndexFilter);
-					string[] mColFilters3 = Binder.GetFilters(mColName2);
+					object[] mColFilters3 = Binder.GetFilters(mColName2);
 					prop.PPGLayout["NameFilters"].UIItems = mColFilters3;
 					in_ctxt.SetAttribute("Refresh", true);
 				}

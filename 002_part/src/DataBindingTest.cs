@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using UtilitiesXSI;
 using XSIApplication = Softimage.XSIOM.XSIApplication;
 using X3DObject = Softimage.XSIOM.X3DObject;
 using GridData = Softimage.XSIOM.GridData;
@@ -10,7 +9,7 @@ using PPGEventContext = Softimage.XSIOM.PPGEventContext;
 using PPGItem = Softimage.XSIOM.PPGItem;
 using PPGLayout = Softimage.XSIOM.PPGLayout;
 
-public class DataBindingTest : DataBinderBase
+public class DataBindingTest : Base
 {
 	private XSIDataBinder Binder; 
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Softimage.XSIOM;
 
-public class XSIPlugin : DataBinderBase
+public class XSIPlugin : Base
 {
 	/// <summary>
 	/// Returning true lets the host finish loading the plug-in.
@@ -16,6 +16,7 @@ public class XSIPlugin : DataBinderBase
 		in_reg.URL = "";
 		in_reg.Major = 1;
 		in_reg.Minor = 0;
+		in_reg.RegisterProperty("DataBindingTest");
 		return true;
 	}
 
