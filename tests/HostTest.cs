@@ -44,6 +44,29 @@ public class HostTest
         return Enumerable.Range(0, oData.GetLength(1)).Select(j => string.Join("|", Enumerable.Range(0, oData.GetLength(0)).Select(i => oData[i, j]))).ToArray();
     }
 
+    protected static object Cell(CustomProperty inProp, int inColumn, int inRow)
+    {
+        return ((object[,])Grid(inProp).Data)[inColumn, inRow];
+    }
+
+    protected string LastLog()
+    {
+        return Host.Application.Log.Last();
+    }
+
+    /// <summary>
+    /// Adds an "is equal to" filter on a column of an editor, picked by selecting the column, and
+    /// turns filtering on.
+    /// </summary>
+    protected static void Filter(CustomProperty inProp, int inColumn, string inValue)
+    {
+        SelectCells(inProp, inColumn, -1);
+        Host.PressButton(inProp, "GetColumnFilters");
+        Host.ChangeParameter(inProp, "FilterValue", inValue);
+        Host.PressButton(inProp, "AddFilter");
+        Host.ChangeParameter(inProp, "FilterActive", true);
+    }
+
     protected static void SelectCells(CustomProperty inProp, params int[] inColumnRows)
     {
         GridWidget oWidget = Grid(inProp).GridWidget;

@@ -227,7 +227,7 @@ public class ActionEditor : Base
                 // Column 1 of a row's Values is the Target column (Active, Target, Type, Source in
                 // that order), so each distinct selected row contributes its target name followed
                 // by a comma, e.g. "a.posx,a.posy,".
-                selection += (String)((Object[])Binder.Rows[itemToDelete[1]].Values)[1] + ",";
+                selection += (String)((Object[])Binder.Rows[Binder.DisplayedRows[itemToDelete[1]]].Values)[1] + ",";
 
               }
             }

@@ -176,7 +176,7 @@ public class ExpressionEditor : Base
 				Binder.NextPage();
 				break;
 			case "Refresh":
-				Refresh(prop, in_ctxt);
+				Refresh(prop, in_ctxt, true);
 				break;
 			case "Sort":
 				Binder.SaveSelection();
@@ -210,7 +210,7 @@ public class ExpressionEditor : Base
 						{
 							// Index 0 is FullName, the first column added in InitBinding.
 							// Reordering the AddColumn calls shifts these indices.
-							string mParamName = (string)((object[])Binder.Rows[cell[1]].Values)[0];
+							string mParamName = (string)((object[])Binder.Rows[Binder.DisplayedRows[cell[1]]].Values)[0];
 							object objToSelect = GetXSI().Dictionary.GetObject(mParamName ,false);
 							if(objToSelect != null)
 								objsToSelect.Add(objToSelect);
@@ -236,7 +236,7 @@ public class ExpressionEditor : Base
 						{
 							// The Targets cell is read as a comma-separated list of names. Names
 							// that don't resolve to an object are skipped by the null check below.
-							string mTargets = (string)((object[])Binder.Rows[cell[1]].Values)[4];
+							string mTargets = (string)((object[])Binder.Rows[Binder.DisplayedRows[cell[1]]].Values)[5];
 							string[] arrTargets = mTargets.Split(",".ToCharArray());
 							foreach (string target in arrTargets) 
 							{

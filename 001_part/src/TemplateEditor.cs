@@ -12,6 +12,8 @@ public class TemplateEditor : Base
 {
     //===========================
     private XSIDataBinder Binder;
+    // The mixer template whose rules the grid shows, kept for Delete item.
+    private ProjectItem Template;
 
     /// <summary>
     /// Declares every parameter the layout and the Binder read by name, so a renamed parameter here
@@ -246,22 +248,29 @@ public class TemplateEditor : Base
                                 Binder.SaveSelection();
                                 List<int[]> SelectedCells = Binder.Selection.SelectedCells;
                                 List<int> SelectedItems = new List<int>();
-                                String SelectedItemsNames = "";
                                 // Each entry is a cell pair, and index 1 is taken as the row. A
                                 // row is counted once even when several of its cells are selected.
+                                // Its rule is numbered from 1, in the order InitXSIBinding listed
+                                // the rules.
                                 foreach (int[] RowCol in SelectedCells)
                                 {
-                                    if (!SelectedItems.Contains(RowCol[1]))
-                                    {
-                                        SelectedItems.Add(RowCol[1]);
-                                        // Appends column 1 of each selected row. It is used only
-                                        // to detect an empty selection, and no rows are deleted
-                                        // here.
-                                        SelectedItemsNames += (string)((Object[])Binder.Rows[RowCol[1]].Values)[1];
-                                    }
+                                    int Rule = Binder.Rows[Binder.DisplayedRows[RowCol[1]]].Index + 1;
+                                    if (!SelectedItems.Contains(Rule))
+                                        SelectedItems.Add(Rule);
                                 }
-                                if (SelectedItemsNames == "")
+                                if (SelectedItems.Count == 0)
                                     Error("Please select some cells");
+                                else
+                                {
+                                    // Highest number first, so the rules still to remove keep
+                                    // their numbers.
+                                    SelectedItems.Sort();
+                                    SelectedItems.Reverse();
+                                    foreach (int Rule in SelectedItems)
+                                        GetXSI().ExecuteCommand("RemoveMappingRule", new object[] { Template.FullName, Rule });
+                                    Refresh(oProp, in_ctxt);
+                                    Binder.RedoSelection();
+                                }
                                 break;
                             }
                         //======= Sort
@@ -442,6 +451,7 @@ public class TemplateEditor : Base
         // grid gets an empty list.
         if (sel.Count > 0 && (sel.get_Items(0) as SIObject).Type == "MixerProp")
         {
+            Template = sel.get_Items(0) as ProjectItem;
             // Mapping rules are numbered from 1, so a count of 3 gives items 1, 2 and 3.
             for (int count = (int)GetXSI().ExecuteCommand("GetNumMappingRules", new object[] { sel.get_Items(0) }), ii = 1; ii <= count; ii++)
             {

@@ -53,7 +53,7 @@ public class XSIDataBinder
     private int mDecimals = 3;
 
     //connects displayed rows to fullrows
-    int[] DisplayedRows;
+    public int[] DisplayedRows;
 
 
     #region couplingMethods
@@ -131,9 +131,8 @@ public class XSIDataBinder
                 // Clamps the 1-based request to 1..Pages and stores it zero-based. For example,
                 // asking for page 7 of 3 stores 2.
                 value = Math.Max(1, Math.Min(value, PageCount)) - 1;
-                // StartIndex is read back by the MaxEntries getter, so this line sets the first
-                // absolute row of the page.
-                StartIndex = value * (MaxEntries);
+                // The first absolute row of the page, a whole page size per page before it.
+                StartIndex = value * mMaxEntries;
                 if (mCurPage != value)
                 {
                     // History snapshots are page-local grids, so changing page discards them.
@@ -144,6 +143,7 @@ public class XSIDataBinder
             else
             {
                 mCurPage = 0;
+                StartIndex = 0;
             }
         }
     }
@@ -171,6 +171,8 @@ public class XSIDataBinder
             // Toggling filtering changes which rows map to grid positions, so older snapshots
             // would no longer line up.
             mHistory.Clear();
+            // The item count has changed, so the page is clamped again.
+            CurPage = CurPage;
         }
     }
     #endregion
@@ -300,7 +302,12 @@ public class XSIDataBinder
             Columns.Remove(Column);
             Columns.Insert(MoveTo, Column);
             SetUpColumns();
+            // The shown columns are flagged in list order, so they follow the move.
+            SetVisibleColumns(GetVisibleColumnsString().Split(';'));
             RefreshGrid();
+            // Snapshots hold the old column order, so a new history starts.
+            mHistory.Clear();
+            mHistory.AddValues(Grid.Data as Array);
             Selection.SelectColumn(MoveTo);
         }
     }
@@ -318,7 +325,12 @@ public class XSIDataBinder
             Columns.Remove(Column);
             Columns.Insert(MoveTo, Column);
             SetUpColumns();
+            // The shown columns are flagged in list order, so they follow the move.
+            SetVisibleColumns(GetVisibleColumnsString().Split(';'));
             RefreshGrid();
+            // Snapshots hold the old column order, so a new history starts.
+            mHistory.Clear();
+            mHistory.AddValues(Grid.Data as Array);
             Selection.SelectColumn(MoveTo);
         }
     }
@@ -359,6 +371,9 @@ public class XSIDataBinder
                 break;
         }
         RefreshGrid();
+        // Snapshots hold the rows in their old order, so a new history starts.
+        mHistory.Clear();
+        mHistory.AddValues(Grid.Data as Array);
     }
 
     public void ToggleSortMode(string columnName)
@@ -420,8 +435,10 @@ public class XSIDataBinder
         }
         GridUI.RefreshFilterMessage(Columns);
         mFilteredCount = MaxEntries;
-        // Visible rows have changed, so the cached slide-edit baseline must be rebuilt.
+        // Visible rows have changed, so the cached slide-edit baseline must be rebuilt and the page
+        // clamped again.
         GridUI.Obsolete = true;
+        CurPage = CurPage;
         return;
     }
 
@@ -481,6 +498,9 @@ public class XSIDataBinder
         RefreshFilters();
         RefreshGrid();
         GridUI.MaxItemsParam.Value = ItemsCount.ToString() + " / " + Rows.Count.ToString();
+        // The rows shown have changed, so a new history starts.
+        mHistory.Clear();
+        mHistory.AddValues(Grid.Data as Array);
     }
 
     public void RemoveFilter(string colName, int filterIndex)
@@ -496,6 +516,9 @@ public class XSIDataBinder
         RefreshFilters();
         RefreshGrid();
         GridUI.MaxItemsParam.Value = ItemsCount.ToString() + " / " + Rows.Count.ToString();
+        // The rows shown have changed, so a new history starts.
+        mHistory.Clear();
+        mHistory.AddValues(Grid.Data as Array);
     }    
     #endregion filter
 
@@ -505,7 +528,6 @@ public class XSIDataBinder
     {
         int TotalColumns = Columns.Count;
         object[] ReturnValues = new object[TotalColumns];
-        int Cnt = 0;
         int RowCnt = Columns.Count;
         foreach (XSIDataColumn Column in Columns)
         {
@@ -514,8 +536,7 @@ public class XSIDataBinder
             object Val = mSource[ObjIndex].GetType().GetProperty(Column.FieldName, Column.mType).GetValue(mSource[ObjIndex], null);
             if (Val is double || Val is float)
                 Val = Math.Round((double)Val, mDecimals);
-            ReturnValues[Cnt] = Val;
-            Cnt++;
+            ReturnValues[Column.Index] = Val;
         }
         return ReturnValues;
     }
@@ -790,10 +811,9 @@ public class XSIDataBinder
         GridUI = new GridUIHandler(inColumnChooserParam, inColumnChooserItem, inDisplayItemsParam, inMaxItemsParam, inCurPageParam, inPagesParam, inFilterColumnParam, inFilterExcludeParam, inFilterOperatorParam, inFilterValueParam, inFilterMessageParam, inFilterActiveParam);
         GridUI.ColumnChooserItem.UIItems = GetColumnsArray();
         GridUI.ColumnChooserParam.Value = GetVisibleColumnsString();
-        // Writing through MaxEntries and reading it back puts the clamped page size (at most 250)
-        // into the UI.
+        // Puts the clamped page size (at most 250) into the UI.
         MaxEntries = (int)GridUI.DisplayItemsParam.Value;
-        GridUI.DisplayItemsParam.Value = MaxEntries;
+        GridUI.DisplayItemsParam.Value = Math.Min(250, mMaxEntries);
     }
 
     // ui using no columns,edits or whatsoever
@@ -801,7 +821,7 @@ public class XSIDataBinder
     {
         GridUI = new GridUIHandler(inDisplayItemsParam, inMaxItemsParam, inCurPageParam, inPagesParam);
         MaxEntries = (int)GridUI.DisplayItemsParam.Value;
-        GridUI.DisplayItemsParam.Value = MaxEntries;
+        GridUI.DisplayItemsParam.Value = Math.Min(250, mMaxEntries);
     }
 
     public void InitSearchReplace(Parameter inSearchParam, Parameter inReplaceParam)
@@ -827,10 +847,10 @@ public class XSIDataBinder
     public void SetDisplayItems()
     {
         SaveSelection();
-        if (MaxEntries != (int)GridUI.DisplayItemsParam.Value)
+        if (Math.Min(250, mMaxEntries) != (int)GridUI.DisplayItemsParam.Value)
         {
             MaxEntries = (int)GridUI.DisplayItemsParam.Value;
-            GridUI.DisplayItemsParam.Value = MaxEntries;
+            GridUI.DisplayItemsParam.Value = Math.Min(250, mMaxEntries);
             int pages = Pages;
             int OldPage = (int)GridUI.CurPageParam.Value;
             GridUI.PagesParam.Value = pages;
@@ -945,7 +965,8 @@ public class XSIDataBinder
             double dval = 0;
             if (val is string)
             {
-                dval = (double)Columns[Cell[0]].CastValue(val);
+                // Text that is not a number, such as a name, counts as 0; EditChanged leaves it alone.
+                dval = Columns[Cell[0]].CastValue(val) as double? ?? 0;
             }
             else if (val is double || val is int || val is float)
             {

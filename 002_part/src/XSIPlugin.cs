@@ -506,7 +506,7 @@ public class XSIPlugin : Base
           return ((int)valX).CompareTo((int)valY);
         case "System.Double":
           return ((double)valX).CompareTo((double)valY);
-        case "System.Bool":
+        case "System.Boolean":
           bool BX = (bool)valX;
           bool BY = (bool)valY;
           if (BX == false && BY == true)
