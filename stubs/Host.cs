@@ -193,13 +193,12 @@ namespace Softimage.XSIOM
             return oProp;
         }
 
-        internal static PPGEventContext Fire(CustomProperty inProp, siPPGEventID inEvent, object inSource, string inAttribute, object inValue)
+        internal static void Fire(CustomProperty inProp, siPPGEventID inEvent, object inSource, string inAttribute, object inValue)
         {
             PPGEventContext oCtxt = new PPGEventContext { EventID = inEvent, Source = inSource };
             if (inAttribute != null)
                 oCtxt.SetAttribute(inAttribute, inValue);
             Call(inProp.Plugin, "PPGEvent", oCtxt);
-            return oCtxt;
         }
 
         //================== What a user does
@@ -208,9 +207,9 @@ namespace Softimage.XSIOM
             Application.Selection = inObjs.ToList();
         }
 
-        public static PPGEventContext PressButton(CustomProperty inProp, string inButton)
+        public static void PressButton(CustomProperty inProp, string inButton)
         {
-            return Fire(inProp, siPPGEventID.siButtonClicked, inProp, "Button", inButton);
+            Fire(inProp, siPPGEventID.siButtonClicked, inProp, "Button", inButton);
         }
 
         public static void ChangeParameter(CustomProperty inProp, string inName, object inValue)

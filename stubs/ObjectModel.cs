@@ -356,10 +356,11 @@ namespace Softimage.XSIOM
         }
     }
 
-    public class PPGItem
+    /// <summary>
+    /// The named attributes that page items and contexts carry.
+    /// </summary>
+    public class AttributeSet
     {
-        public string Name;
-        public object[] UIItems;
         private Dictionary<string, object> mAttributes = new Dictionary<string, object>();
 
         public void SetAttribute(string inName, object inValue)
@@ -373,6 +374,12 @@ namespace Softimage.XSIOM
             mAttributes.TryGetValue(inName, out Value);
             return Value;
         }
+    }
+
+    public class PPGItem : AttributeSet
+    {
+        public string Name;
+        public object[] UIItems;
     }
 
     public class PPGLayout
@@ -417,22 +424,9 @@ namespace Softimage.XSIOM
         public void EndRow() { }
     }
 
-    public class Context
+    public class Context : AttributeSet
     {
         public object Source;
-        private Dictionary<string, object> mAttributes = new Dictionary<string, object>();
-
-        public void SetAttribute(string inName, object inValue)
-        {
-            mAttributes[inName] = inValue;
-        }
-
-        public object GetAttribute(string inName)
-        {
-            object Value;
-            mAttributes.TryGetValue(inName, out Value);
-            return Value;
-        }
     }
 
     public class PPGEventContext : Context

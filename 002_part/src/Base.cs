@@ -1,4 +1,3 @@
-using System;
 using Softimage.XSIOM;
 
 /// <summary>
