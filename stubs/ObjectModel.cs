@@ -55,29 +55,28 @@ namespace Softimage.XSIOM
         }
     }
 
-    public class ParameterCollection : List<Parameter>
+    /// <summary>
+    /// Items found by name, or null when none has it.
+    /// </summary>
+    public class SIObjectCollection<T> : List<T> where T : SIObject
     {
-        public ParameterCollection(IEnumerable<Parameter> inItems) : base(inItems) { }
-        public Parameter this[string inName]
+        public SIObjectCollection(IEnumerable<T> inItems) : base(inItems) { }
+        public T this[string inName]
         {
-            get { return Find(p => p.ScriptName == inName); }
+            get { return Find(o => o.Name == inName); }
         }
     }
 
-    public class PropertyCollection : List<Property>
+    public class ParameterCollection : SIObjectCollection<Parameter>
     {
-        public PropertyCollection(IEnumerable<Property> inItems) : base(inItems) { }
-        public Property this[string inName]
-        {
-            get { return Find(p => p.Name == inName); }
-        }
+        public ParameterCollection(IEnumerable<Parameter> inItems) : base(inItems) { }
     }
 
     public class X3DObject : ProjectItem
     {
-        public PropertyCollection Properties
+        public SIObjectCollection<Property> Properties
         {
-            get { return new PropertyCollection(Children.OfType<Property>()); }
+            get { return new SIObjectCollection<Property>(Children.OfType<Property>()); }
         }
 
         public Property AddProperty(string inPreset, bool inBranch, string inName)

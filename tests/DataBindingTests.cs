@@ -17,11 +17,6 @@ public class DataBindingTests : HostTest
         return oProp;
     }
 
-    private static object[] Column(CustomProperty inProp, int inColumn)
-    {
-        return Enumerable.Range(0, Grid(inProp).RowCount).Select(j => Cell(inProp, inColumn, j)).ToArray();
-    }
-
     [Fact]
     public void GetValuesFromSelectionListsTheObjectsAndCellEditsReachThem()
     {

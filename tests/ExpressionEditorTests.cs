@@ -1,4 +1,3 @@
-using System.Linq;
 using Softimage.XSIOM;
 using Xunit;
 
@@ -22,13 +21,13 @@ public class ExpressionEditorTests : HostTest
         Host.AddExpression(Host.AddObject("null1", "null").Parameters["posx"], "1");
         Host.Select(Cube);
         CustomProperty oEditor = OpenEditor("Edit Expression", "ExpressionEditor");
-        Assert.Equal(new object[] { "cube" }, Enumerable.Range(0, Grid(oEditor).RowCount).Select(j => Cell(oEditor, 1, j)));
+        Assert.Equal(new object[] { "cube" }, Column(oEditor, 1));
         string[][] oExpected = { new[] { "sphere" }, new[] { "cube", "sphere" }, new[] { "cube", "sphere", "null1" } };
         for (int i = 1; i <= 3; i++)
         {
             Host.ChangeParameter(oEditor, "SearchType", i);
             Host.PressButton(oEditor, "Refresh");
-            Assert.Equal(oExpected[i - 1], Enumerable.Range(0, Grid(oEditor).RowCount).Select(j => Cell(oEditor, 1, j)));
+            Assert.Equal(oExpected[i - 1], Column(oEditor, 1));
         }
     }
 

@@ -49,6 +49,11 @@ public class HostTest
         return ((object[,])Grid(inProp).Data)[inColumn, inRow];
     }
 
+    protected static object[] Column(CustomProperty inProp, int inColumn)
+    {
+        return Enumerable.Range(0, Grid(inProp).RowCount).Select(j => Cell(inProp, inColumn, j)).ToArray();
+    }
+
     protected string LastLog()
     {
         return Host.Application.Log.Last();
