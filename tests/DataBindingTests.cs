@@ -61,12 +61,21 @@ public class DataBindingTests : HostTest
         Host.Select(oObjs);
         Host.PressButton(oProp, "PushValues");
         Host.ChangeParameter(oProp, "CurPage", 3);
+        Host.ChangeParameter(oProp, "NameFilter", true);
         SelectCells(oProp, 0, -1);
         Host.PressButton(oProp, "GetColumnFilters");
         Host.ChangeParameter(oProp, "NameFilterValue", "o01");
         Host.PressButton(oProp, "AddFilter");
-        Host.ChangeParameter(oProp, "NameFilter", true);
         Assert.Equal(new object[] { "o01" }, Column(oProp, 0));
+        Assert.Equal(new object[] { 1, 1 }, new[] { oProp.Parameters["CurPage"].Value, oProp.Parameters["Pages"].Value });
+        Host.ChangeParameter(oProp, "NameFilters", "0");
+        Host.PressButton(oProp, "RemoveFilter");
+        Assert.Equal(3, oProp.Parameters["Pages"].Value);
+        Host.ChangeParameter(oProp, "CurPage", 0);
+        Assert.Equal(1, oProp.Parameters["CurPage"].Value);
+        Host.ChangeParameter(oProp, "CurPage", 3);
+        Host.ChangeParameter(oProp, "CurPage", 99);
+        Assert.Equal(3, oProp.Parameters["CurPage"].Value);
         Host.ChangeParameter(oProp, "NameFilter", false);
 
         Host.ChangeParameter(oProp, "CurPage", 3);

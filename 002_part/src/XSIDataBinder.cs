@@ -497,6 +497,8 @@ public class XSIDataBinder
         Columns[ColIndex].AddFilter(Val, typeof(string), Exclude, Operator);
         RefreshFilters();
         RefreshGrid();
+        GridUI.CurPageParam.Value = CurPage;
+        GridUI.PagesParam.Value = Pages;
         GridUI.MaxItemsParam.Value = ItemsCount.ToString() + " / " + Rows.Count.ToString();
         // The rows shown have changed, so a new history starts.
         mHistory.Clear();
@@ -515,6 +517,8 @@ public class XSIDataBinder
         Columns[colIndex].Filters.RemoveAt(filterIndex);
         RefreshFilters();
         RefreshGrid();
+        GridUI.CurPageParam.Value = CurPage;
+        GridUI.PagesParam.Value = Pages;
         GridUI.MaxItemsParam.Value = ItemsCount.ToString() + " / " + Rows.Count.ToString();
         // The rows shown have changed, so a new history starts.
         mHistory.Clear();
@@ -871,10 +875,10 @@ public class XSIDataBinder
         SaveSelection();
         int pagebefore = CurPage;
         CurPage = (int)GridUI.CurPageParam.Value;
+        GridUI.CurPageParam.Value = CurPage;
 
         if (pagebefore != CurPage)
         {
-            GridUI.CurPageParam.Value = CurPage;
             RefreshGrid();
         }
         mHistory.Clear();
