@@ -24,4 +24,14 @@ public class ColumnFilterTests
         Assert.Equal("is not bigger than 5", oFilter.ToString());
         Assert.Equal("is smaller or equal than 5", new ColumnFilter("5", typeof(string), false, FilterOperator.IsSmallerOrEqual).ToString());
     }
+
+    [Fact]
+    public void IntAndBoolColumnsAreFilteredAndSortedByValue()
+    {
+        Assert.False(new ColumnFilter(5, typeof(int), false, FilterOperator.IsBigger).Match(4));
+        Assert.False(new ColumnFilter(5, typeof(int), false, FilterOperator.Equals).Match(6));
+        Assert.False(new ColumnFilter(true, typeof(bool), false, FilterOperator.Equals).Match(false));
+        RowComparer oComparer = new RowComparer(new XSIDataColumn("Count", false, typeof(int)));
+        Assert.Equal(-1, oComparer.Compare(new XSIDataRow(new object[] { 2 }, 0), new XSIDataRow(new object[] { 10 }, 1)));
+    }
 }

@@ -68,6 +68,10 @@ public class DataBindingTests : HostTest
         Host.PressButton(oProp, "AddFilter");
         Assert.Equal(new object[] { "o01" }, Column(oProp, 0));
         Assert.Equal(new object[] { 1, 1 }, new[] { oProp.Parameters["CurPage"].Value, oProp.Parameters["Pages"].Value });
+        Host.ChangeParameter(oProp, "NameFilter", false);
+        Host.ChangeParameter(oProp, "CurPage", 3);
+        Host.ChangeParameter(oProp, "NameFilter", true);
+        Assert.Equal(new object[] { "o01" }, Column(oProp, 0));
         Host.ChangeParameter(oProp, "NameFilters", "0");
         Host.PressButton(oProp, "RemoveFilter");
         Assert.Equal(3, oProp.Parameters["Pages"].Value);
@@ -82,6 +86,9 @@ public class DataBindingTests : HostTest
         Host.ChangeParameter(oProp, "DisplayItems", 0);
         Assert.Equal(70, Grid(oProp).RowCount);
         Assert.Equal("o00", Cell(oProp, 0, 0));
+        Host.Select(Enumerable.Range(0, 260).Select(i => Host.AddObject("p" + i, "null")).ToArray());
+        Host.PressButton(oProp, "PushValues");
+        Assert.Equal(250, Grid(oProp).RowCount);
     }
 
     [Fact]
@@ -170,6 +177,13 @@ public class DataBindingTests : HostTest
         Host.PressButton(oProp, "Redo");
         Assert.Equal(3.0, Cube.Parameters["posx"].Value);
         Assert.Equal(3.0, Cell(oProp, 3, 0));
+        Host.PressButton(oProp, "Redo");
+        Assert.Equal("ERROR : Nothing to redo !!", LastLog());
+        Assert.Equal(3.0, Cube.Parameters["posx"].Value);
+        Host.PressButton(oProp, "Undo");
+        Host.EditCell(oProp, "TestGrid", 3, 0, "5");
+        Host.PressButton(oProp, "Undo");
+        Assert.Equal(0.0, Cube.Parameters["posx"].Value);
     }
 
     [Fact]

@@ -75,7 +75,7 @@ public class ActionEditor : Base
         oLayout.AddButton("Redo", "");
         oLayout.EndRow();
 
-        oItem = oLayout.AddGroup("Search and replace", true, 0);
+        oLayout.AddGroup("Search and replace", true, 0);
         oLayout.AddItem("EditSearch", "Search", "edit");
         oLayout.AddItem("EditReplace", "Replace", "edit");
         oLayout.AddButton("SearchReplace", "Search & Replace");

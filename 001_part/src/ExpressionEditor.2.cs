@@ -6,7 +6,7 @@ using Softimage.XSIOM;
 //================ Expression object
 class ExprObj
 {
-    Softimage.XSIOM.Expression mObj;
+    internal Softimage.XSIOM.Expression mObj;
 
     //========== Public Props ===============
     public string FullName

@@ -477,7 +477,9 @@ public class ExpressionEditor : Base
 											}
 											if(exists)
 											{
-												expressions.Add(new ExprObj(expression));
+												// Type 2 may have listed it already in the "on" pass.
+												if(!expressions.Exists(e => e.mObj.FullName == expression.FullName))
+													expressions.Add(new ExprObj(expression));
 												// exists is shared across all expressions, so it is
 												// cleared before moving on to the next one.
 												exists = false;

@@ -99,7 +99,7 @@ public class TemplateEditor : Base
         oLayout.EndRow();
 
         //== Search and replace
-        oItem = oLayout.AddGroup("Search and replace", true, 0);
+        oLayout.AddGroup("Search and replace", true, 0);
         oLayout.AddItem("EditSearch", "Search", "edit");
         oLayout.AddItem("EditReplace", "Replace", "edit");
         oLayout.AddButton("SearchReplace", "Search & Replace");

@@ -539,7 +539,7 @@ public class XSIDataBinder
             // rounded to mDecimals, so 1.23456 becomes 1.235.
             object Val = mSource[ObjIndex].GetType().GetProperty(Column.FieldName, Column.mType).GetValue(mSource[ObjIndex], null);
             if (Val is double || Val is float)
-                Val = Math.Round((double)Val, mDecimals);
+                Val = Math.Round(Convert.ToDouble(Val), mDecimals);
             ReturnValues[Column.Index] = Val;
         }
         return ReturnValues;
@@ -619,7 +619,7 @@ public class XSIDataBinder
         {
             NewValues = new object[Columns.Count * MaxEntries];
 
-            int MaxValue = ItemsCount;
+            int MaxValue = Math.Min(ItemsCount, StartIndex + MaxEntries);
             if (mMaxEntries > 0)
                 MaxValue = Math.Min(mMaxEntries + StartIndex, MaxValue);
             int Cnt = 0;
@@ -720,7 +720,7 @@ public class XSIDataBinder
                 // shows the rounded number.
                 if (StoredVal is double || StoredVal is float)
                 {
-                    StoredVal = Math.Round((double)StoredVal, mDecimals);
+                    StoredVal = Math.Round(Convert.ToDouble(StoredVal), mDecimals);
                     ValueChanged = true;
                 }
 
@@ -969,10 +969,11 @@ public class XSIDataBinder
             double dval = 0;
             if (val is string)
             {
-                // Text that is not a number, such as a name, counts as 0; EditChanged leaves it alone.
-                dval = Columns[Cell[0]].CastValue(val) as double? ?? 0;
+                // Text is cast to the column's type first. Text that is not a number, such as a
+                // name, counts as 0; EditChanged leaves it alone.
+                val = Columns[Cell[0]].CastValue(val);
             }
-            else if (val is double || val is int || val is float)
+            if (val is double || val is int || val is float)
             {
                 dval = Convert.ToDouble(val);
             }
@@ -1089,6 +1090,10 @@ internal class History
     
     public void AddValues(Array inValues)
     {
+        // After an undo, the state on show is added again first, so that undoing this new step
+        // returns to it.
+        if (IsRedoAble())
+            mHistory.Add(HistoryValues);
         // Stores a separate two-dimensional copy with the same bounds as the grid data, so later
         // edits to the grid array do not change recorded snapshots.
         Array AddVals = Array.CreateInstance(typeof(Object), inValues.GetLength(0), inValues.GetLength(1));
@@ -1117,12 +1122,8 @@ internal class History
     {
         if (IsUndoAble())
         {
-            // Steps back one snapshot, then appends a copy of that earlier state to the end of the
-            // list.
+            // Steps back one snapshot; the later ones stay for Redo.
             HistoryPosition--;
-            Array AddVals = Array.CreateInstance(typeof(Object), HistoryValues.GetLength(0), HistoryValues.GetLength(1));
-            Array.Copy(HistoryValues, AddVals, HistoryValues.Length);
-            mHistory.Add(AddVals);
             return true;
         }
         return false;

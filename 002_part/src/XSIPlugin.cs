@@ -64,7 +64,7 @@ public class XSIPlugin : Base
 									return Bool;
 								return !Bool;
 
-							case "System.Int":
+							case "System.Int32":
 								Bool = (int)inObject == (int)this.Value;
 								if (!this.Exclude)
 									return Bool;
@@ -76,7 +76,7 @@ public class XSIPlugin : Base
 									return Bool;
 								return !Bool;
 
-							case "System.Bool":
+							case "System.Boolean":
 								Bool = (bool)inObject == (bool)this.Value;
 								if (!this.Exclude)
 									return Bool;
@@ -95,7 +95,7 @@ public class XSIPlugin : Base
 									return Bool;
 								return !Bool;
 
-							case "System.Int":
+							case "System.Int32":
 								Bool = (int)inObject > (int)this.Value;
 								if (!this.Exclude)
 									return Bool;
@@ -107,7 +107,7 @@ public class XSIPlugin : Base
 									return Bool;
 								return !Bool;
 
-							case "System.Bool":
+							case "System.Boolean":
 								Bool = (bool)inObject != (bool)this.Value;
 								if (!this.Exclude)
 									return Bool;
@@ -124,7 +124,7 @@ public class XSIPlugin : Base
 									return Bool;
 								return !Bool;
 
-							case "System.Int":
+							case "System.Int32":
 								Bool = (int)inObject >= (int)this.Value;
 								if (!this.Exclude)
 									return Bool;
@@ -136,7 +136,7 @@ public class XSIPlugin : Base
 									return Bool;
 								return !Bool;
 
-							case "System.Bool":
+							case "System.Boolean":
 								Bool = (bool)inObject != (bool)this.Value;
 								if (!this.Exclude)
 									return Bool;
@@ -153,7 +153,7 @@ public class XSIPlugin : Base
 									return Bool;
 								return !Bool;
 
-							case "System.Int":
+							case "System.Int32":
 								Bool = (int)inObject < (int)this.Value;
 								if (!this.Exclude)
 									return Bool;
@@ -165,7 +165,7 @@ public class XSIPlugin : Base
 									return Bool;
 								return !Bool;
 
-							case "System.Bool":
+							case "System.Boolean":
 								Bool = (bool)inObject != (bool)this.Value;
 								if (!this.Exclude)
 									return Bool;
@@ -182,7 +182,7 @@ public class XSIPlugin : Base
 									return Bool;
 								return !Bool;
 
-							case "System.Int":
+							case "System.Int32":
 								Bool = (int)inObject <= (int)this.Value;
 								if (!this.Exclude)
 									return Bool;
@@ -194,7 +194,7 @@ public class XSIPlugin : Base
 									return Bool;
 								return !Bool;
 
-							case "System.Bool":
+							case "System.Boolean":
 								Bool = (bool)inObject != (bool)this.Value;
 								if (!this.Exclude)
 									return Bool;
@@ -212,7 +212,7 @@ public class XSIPlugin : Base
 									return Bool;
 								return !Bool;
 
-							case "System.Int":
+							case "System.Int32":
 								Bool = (int)inObject > (int)this.Value;
 								if (!this.Exclude)
 									return Bool;
@@ -224,7 +224,7 @@ public class XSIPlugin : Base
 									return Bool;
 								return !Bool;
 
-							case "System.Bool":
+							case "System.Boolean":
 								Bool = (bool)inObject == (bool)this.Value;
 								if (!this.Exclude)
 									return Bool;
@@ -341,7 +341,7 @@ public class XSIPlugin : Base
 						// InvalidCastException here.
 						return (bool)newValue;
 
-					case "System.Int":
+					case "System.Int32":
 						if (newValue is string)
 						{
 							int val;
@@ -364,15 +364,15 @@ public class XSIPlugin : Base
 						else
 							return Math.Round((double)newValue, 3);
 						break;
-            case "System.Float":
+            case "System.Single":
               if (newValue is string)
               {
                 float val;
                 if (float.TryParse((string)newValue, out val))
-                  return Math.Round((double)val, 3);
+                  return (float)Math.Round((double)val, 3);
               }
               else
-                return Math.Round((double)(float)newValue, 3);
+                return (float)Math.Round(Convert.ToDouble(newValue), 3);
               break;
 				}
 				return null;
@@ -390,11 +390,15 @@ public class XSIPlugin : Base
 					case "System.String":
 						return (string)newValue == (string)oldValue;
 
-					case "System.Int":
+					case "System.Int32":
 						return (int)newValue == (int)oldValue;
 
 					case "System.Double":
 						return (double)newValue == (double)oldValue;
+
+					case "System.Single":
+						// The rows hold a float column's values as doubles.
+						return (float)newValue == Convert.ToSingle(oldValue);
 
 					case "System.Boolean":
 						return (bool)newValue == (bool)oldValue;
@@ -502,7 +506,7 @@ public class XSIPlugin : Base
         case "System.String":
           // String.CompareTo is culture-sensitive.
           return ((string)valX).CompareTo((string)valY);
-        case "System.Int":
+        case "System.Int32":
           return ((int)valX).CompareTo((int)valY);
         case "System.Double":
           return ((double)valX).CompareTo((double)valY);
@@ -610,7 +614,7 @@ public class XSIPlugin : Base
       foreach (int[] cell in SelectedCells)
       {
         // Cells past the current page's row count are dropped.
-        if (!this.SelectedRows.Contains(cell[1] - StartIndex) && !this.SelectedColumns.Contains(cell[0]) && this.mGrid.RowCount > cell[1] - StartIndex)
+        if (!this.SelectedRows.Contains(cell[1]) && !this.SelectedColumns.Contains(cell[0]) && this.mGrid.RowCount > cell[1] - StartIndex)
           this.mGrid.GridWidget.AddToSelection(cell[0], cell[1] - StartIndex);
       }
     }
