@@ -619,9 +619,9 @@ public class XSIDataBinder
         {
             NewValues = new object[Columns.Count * MaxEntries];
 
-            int MaxValue = Math.Min(ItemsCount, StartIndex + MaxEntries);
-            if (mMaxEntries > 0)
-                MaxValue = Math.Min(mMaxEntries + StartIndex, MaxValue);
+            // MaxEntries already keeps within the page size, the rows left and 250, so the loop
+            // fills exactly NewValues.
+            int MaxValue = StartIndex + MaxEntries;
             int Cnt = 0;
             for (int i = StartIndex; i < MaxValue; i++)
             {
