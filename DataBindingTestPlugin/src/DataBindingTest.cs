@@ -1,19 +1,12 @@
 using System;
 using System.Collections.Generic;
-using XSIApplication = Softimage.XSIOM.XSIApplication;
-using X3DObject = Softimage.XSIOM.X3DObject;
-using GridData = Softimage.XSIOM.GridData;
-using Parameter = Softimage.XSIOM.Parameter;
-using CustomProperty = Softimage.XSIOM.CustomProperty;
-using PPGEventContext = Softimage.XSIOM.PPGEventContext;
-using PPGItem = Softimage.XSIOM.PPGItem;
-using PPGLayout = Softimage.XSIOM.PPGLayout;
+using Softimage.XSIOM;
 
 public class DataBindingTest : Base
 {
 	private XSIDataBinder Binder; 
 
-    public bool Define(Softimage.XSIOM.Context in_ctxt)
+    public bool Define(Context in_ctxt)
 	{
 		// User interface of the Custom Property
 
@@ -28,37 +21,37 @@ public class DataBindingTest : Base
 		// The default must list the same names as the columns added in InitBinding, comma
 		// separated, for the chooser to select them. Example: "PosX" here must equal the "PosX"
 		// column.
-		oCP.AddParameter3("ColumnsChooser", Softimage.XSIOM.siVariantType.siString, "Name,Type,IsVisible,PosX,PosY,PosZ,RotX,RotY,RotZ,SclX,SclY,SclZ", "", "", false, false);
+		oCP.AddParameter3("ColumnsChooser", siVariantType.siString, "Name,Type,IsVisible,PosX,PosY,PosZ,RotX,RotY,RotZ,SclX,SclY,SclZ", "", "", false, false);
 		// The number of rows per page is limited to 0..250, with 20 rows by default.
-		oCP.AddParameter3("DisplayItems", Softimage.XSIOM.siVariantType.siInt4, 20, 0, 250, false, false);
+		oCP.AddParameter3("DisplayItems", siVariantType.siInt4, 20, 0, 250, false, false);
 		// The last argument makes this parameter read only. It shows a text such as "0 / 0"
 		// written by the Binder, not by the user.
-		oCP.AddParameter3("AllItems", Softimage.XSIOM.siVariantType.siString, "0 / 0", "", "", false, true);
+		oCP.AddParameter3("AllItems", siVariantType.siString, "0 / 0", "", "", false, true);
 		// Pages are counted from 1, so the first page is 1 and 0 is not allowed.
-		oCP.AddParameter3("CurPage", Softimage.XSIOM.siVariantType.siInt4, 1, 1, 10000, false, false);
+		oCP.AddParameter3("CurPage", siVariantType.siInt4, 1, 1, 10000, false, false);
 		// This is read only and holds the page count that the Binder computes.
-		oCP.AddParameter3("Pages", Softimage.XSIOM.siVariantType.siInt4, 1, 0, 10000, false, true);
+		oCP.AddParameter3("Pages", siVariantType.siInt4, 1, 0, 10000, false, true);
 
 		// Filter Parameters
-		oCP.AddParameter3("FilterName", Softimage.XSIOM.siVariantType.siString, "", null, null, false, true);
+		oCP.AddParameter3("FilterName", siVariantType.siString, "", null, null, false, true);
 		// If not created with the XSIDataBinder, this parameter must be a boolean (ConvertBoolSoftimage)
-		oCP.AddParameter3("NameFilter", Softimage.XSIOM.siVariantType.siBool, false, false, true, false, false);
+		oCP.AddParameter3("NameFilter", siVariantType.siBool, false, false, true, false, false);
 		// This is stored as the string "true" or "false", not as a bool. The values must match the
 		// Exclude combo items in DefineLayout.
-		oCP.AddParameter3("NameFilterExclude", Softimage.XSIOM.siVariantType.siString, "true", null, null, false, false);
+		oCP.AddParameter3("NameFilterExclude", siVariantType.siString, "true", null, null, false, false);
 		// The default must be one of the combo values at the operator item, and those values spell
 		// FilterOperator member names.
-		oCP.AddParameter3("NameFilterOperator", Softimage.XSIOM.siVariantType.siString, "Equals", "", "", false, false);
-		oCP.AddParameter3("NameFilterValue", Softimage.XSIOM.siVariantType.siString, "ObjectName", "", "", false, false);
-		oCP.AddParameter3("NameFilters", Softimage.XSIOM.siVariantType.siString, "", "", "", false, false);
-		oCP.AddParameter3("FiltersMessage", Softimage.XSIOM.siVariantType.siString, "", "", "", false, true);
+		oCP.AddParameter3("NameFilterOperator", siVariantType.siString, "Equals", "", "", false, false);
+		oCP.AddParameter3("NameFilterValue", siVariantType.siString, "ObjectName", "", "", false, false);
+		oCP.AddParameter3("NameFilters", siVariantType.siString, "", "", "", false, false);
+		oCP.AddParameter3("FiltersMessage", siVariantType.siString, "", "", "", false, true);
 
 		// Search Replace
-		oCP.AddParameter3("Edit", Softimage.XSIOM.siVariantType.siDouble, 0, -100, 100, false, false);
+		oCP.AddParameter3("Edit", siVariantType.siDouble, 0, -100, 100, false, false);
 		// The range 0..2 matches the EditMode combo values Abs=0, Add=1 and Add%=2.
-		oCP.AddParameter3("EditMode", Softimage.XSIOM.siVariantType.siInt4, 0, 0, 2, false, false);
-		oCP.AddParameter3("EditSearch", Softimage.XSIOM.siVariantType.siString, "", "", "", false, false);
-		oCP.AddParameter3("EditReplace", Softimage.XSIOM.siVariantType.siString, "", "", "", false, false);
+		oCP.AddParameter3("EditMode", siVariantType.siInt4, 0, 0, 2, false, false);
+		oCP.AddParameter3("EditSearch", siVariantType.siString, "", "", "", false, false);
+		oCP.AddParameter3("EditReplace", siVariantType.siString, "", "", "", false, false);
 
 		// --------------- End of data binding code ---------------
 
@@ -66,7 +59,7 @@ public class DataBindingTest : Base
 		return true;
 	}
 
-    public bool DefineLayout(Softimage.XSIOM.Context in_ctxt)
+    public bool DefineLayout(Context in_ctxt)
 	{
 		PPGLayout oLayout;
 		PPGItem oItem;
@@ -247,14 +240,14 @@ public class DataBindingTest : Base
     /// <summary>
     /// This handles every page event and always returns true.
     /// </summary>
-    public bool PPGEvent(Softimage.XSIOM.Context in_ctxt)
+    public bool PPGEvent(Context in_ctxt)
 	{
 		String refreshString = "Refresh";
 		PPGEventContext oCtx = (PPGEventContext)in_ctxt;
-		Softimage.XSIOM.siPPGEventID eventID = oCtx.EventID;
+		siPPGEventID eventID = oCtx.EventID;
 		switch (eventID)
 		{
-			case Softimage.XSIOM.siPPGEventID.siOnInit:
+			case siPPGEventID.siOnInit:
 				{
 					CustomProperty oCP = (CustomProperty)oCtx.Source;
 					// The GridData is read from the parameter each time the page opens, but
@@ -270,11 +263,11 @@ public class DataBindingTest : Base
 						oCP.Parameters["EditSearch"], oCP.Parameters["EditReplace"]);
 					break;
 				}
-			case Softimage.XSIOM.siPPGEventID.siOnClosed:
+			case siPPGEventID.siOnClosed:
 				{
 					break;
 				}
-			case Softimage.XSIOM.siPPGEventID.siButtonClicked:
+			case siPPGEventID.siButtonClicked:
 				{
 					// --------------- Event code ---------------
 					CustomProperty oCP = (CustomProperty)oCtx.Source;
@@ -405,13 +398,13 @@ public class DataBindingTest : Base
 					break;
 					// --------------- End of event code ---------------
 				}
-			case Softimage.XSIOM.siPPGEventID.siTabChange:
+			case siPPGEventID.siTabChange:
 				{
 					String in_szTabName = (String)oCtx.GetAttribute("Tab");
 					Log("Tab changed to: " + in_szTabName);
 					break;
 				}
-			case Softimage.XSIOM.siPPGEventID.siParameterChange:
+			case siPPGEventID.siParameterChange:
 				{
 					// --------------- Event Code ---------------
 					Parameter oParameter = (Parameter)oCtx.Source;
@@ -519,7 +512,7 @@ public class DataBindingTest : Base
 		List<TestXSIObj> oObjList = new List<TestXSIObj>();
 		XSIApplication oXSI = GetXSI();
 		// The selection is read through the GetValue command as an XSICollection.
-		Softimage.XSIOM.XSICollection oSelection = (Softimage.XSIOM.XSICollection)oXSI.ExecuteCommand("GetValue", new object[] { "SelectionList" });
+		XSICollection oSelection = (XSICollection)oXSI.ExecuteCommand("GetValue", new object[] { "SelectionList" });
 
 		foreach (Object o in oSelection)
 		{

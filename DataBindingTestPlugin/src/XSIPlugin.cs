@@ -548,7 +548,7 @@ public class XSIPlugin : Base
     public List<int> SelectedColumns = new List<int>();
     public List<int> SelectedRows = new List<int>();
     public List<int[]> SelectedCells = new List<int[]>();
-    public Softimage.XSIOM.GridData mGrid;
+    public GridData mGrid;
     public int StartIndex = 0;
 
     public GridSelection(GridData inGrid)
@@ -639,8 +639,8 @@ public class XSIPlugin : Base
 
   internal class GridUIHandler
   {
-    public Softimage.XSIOM.Parameter ColumnChooserParam, DisplayItemsParam, MaxItemsParam, CurPageParam, PagesParam, FilterColumnParam, FilterExcludeParam, FilterOperatorParam, FilterValueParam, FilterMessageParam, FilterActiveParam, EditSearch, EditReplace, EditModeParam, EditParam;
-    public Softimage.XSIOM.PPGItem ColumnChooserItem;
+    public Parameter ColumnChooserParam, DisplayItemsParam, MaxItemsParam, CurPageParam, PagesParam, FilterColumnParam, FilterExcludeParam, FilterOperatorParam, FilterValueParam, FilterMessageParam, FilterActiveParam, EditSearch, EditReplace, EditModeParam, EditParam;
+    public PPGItem ColumnChooserItem;
     public bool AllowsShowHide = false, AllowsFiltering = false, HasEditor = false, HasSearchReplace = false;
     public bool Obsolete = true;
     public double EditTotal = 0;

@@ -1,44 +1,44 @@
 using System;
 using System.Collections.Generic;
-using XSIApplication = Softimage.XSIOM.XSIApplication;
+using Softimage.XSIOM;
 
 public class ActionEditor : Base
   {
 
     private XSIDataBinder Binder;
-    private Softimage.XSIOM.ActionSource ASource;
-    public bool Define(Softimage.XSIOM.Context in_ctxt)
+    private ActionSource ASource;
+    public bool Define(Context in_ctxt)
     {
-      Softimage.XSIOM.CustomProperty oCustomProperty = null;
-      oCustomProperty = (Softimage.XSIOM.CustomProperty)in_ctxt.Source;
+      CustomProperty oCustomProperty = null;
+      oCustomProperty = (CustomProperty)in_ctxt.Source;
       oCustomProperty.AddGridParameter("Grid");
       // DisplayItems is the page size: default 30, range 1 to 250.
-      oCustomProperty.AddParameter2("DisplayItems", (Softimage.XSIOM.siVariantType)3, 30, 1, 0xfa, 1, 100, (Softimage.XSIOM.siParamClassification)32768);
+      oCustomProperty.AddParameter2("DisplayItems", (siVariantType)3, 30, 1, 0xfa, 1, 100, (siParamClassification)32768);
       // AllItems holds text in the form "shown / total", starting at "0 / 0".
-      oCustomProperty.AddParameter2("AllItems", (Softimage.XSIOM.siVariantType)8, "0 / 0", "", "", "", "", (Softimage.XSIOM.siParamClassification)32768, 2);
+      oCustomProperty.AddParameter2("AllItems", (siVariantType)8, "0 / 0", "", "", "", "", (siParamClassification)32768, 2);
       // CurPage and Pages both allow values from 0 to 1,000,000; Pages, like AllItems, is created
       // with an extra trailing argument.
-      oCustomProperty.AddParameter2("CurPage", (Softimage.XSIOM.siVariantType)3, 0, 0, 0xf4240, 0, 0xf4240, (Softimage.XSIOM.siParamClassification)32768);
-      oCustomProperty.AddParameter2("Pages", (Softimage.XSIOM.siVariantType)3, 0, 0, 0xf4240, 0, 0xf4240, (Softimage.XSIOM.siParamClassification)32768, 2);
-      oCustomProperty.AddParameter3("EditSearch", (Softimage.XSIOM.siVariantType)8, "", "", "", false, false);
-      oCustomProperty.AddParameter3("EditReplace", (Softimage.XSIOM.siVariantType)8, "", "", "", false, false);
-      oCustomProperty.AddParameter3("FilterName", (Softimage.XSIOM.siVariantType)8, "", null, null, false, true);
-      oCustomProperty.AddParameter3("FilterActive", (Softimage.XSIOM.siVariantType)11, false, false, true, false, false);
+      oCustomProperty.AddParameter2("CurPage", (siVariantType)3, 0, 0, 0xf4240, 0, 0xf4240, (siParamClassification)32768);
+      oCustomProperty.AddParameter2("Pages", (siVariantType)3, 0, 0, 0xf4240, 0, 0xf4240, (siParamClassification)32768, 2);
+      oCustomProperty.AddParameter3("EditSearch", (siVariantType)8, "", "", "", false, false);
+      oCustomProperty.AddParameter3("EditReplace", (siVariantType)8, "", "", "", false, false);
+      oCustomProperty.AddParameter3("FilterName", (siVariantType)8, "", null, null, false, true);
+      oCustomProperty.AddParameter3("FilterActive", (siVariantType)11, false, false, true, false, false);
       // FilterExclude holds the text "true" or "false", taken from the Is / Is not combo below,
       // and not a boolean.
-      oCustomProperty.AddParameter3("FilterExclude", (Softimage.XSIOM.siVariantType)8, "true", null, null, false, false);
-      oCustomProperty.AddParameter3("FilterOperator", (Softimage.XSIOM.siVariantType)8, "Equals", "", "", false, false);
-      oCustomProperty.AddParameter3("FilterValue", (Softimage.XSIOM.siVariantType)8, "ObjectName", "", "", false, false);
-      oCustomProperty.AddParameter3("NameFilters", (Softimage.XSIOM.siVariantType)8, "", "", "", false, false);
-      oCustomProperty.AddParameter3("FiltersMessage", (Softimage.XSIOM.siVariantType)8, "", "", "", false, true);
+      oCustomProperty.AddParameter3("FilterExclude", (siVariantType)8, "true", null, null, false, false);
+      oCustomProperty.AddParameter3("FilterOperator", (siVariantType)8, "Equals", "", "", false, false);
+      oCustomProperty.AddParameter3("FilterValue", (siVariantType)8, "ObjectName", "", "", false, false);
+      oCustomProperty.AddParameter3("NameFilters", (siVariantType)8, "", "", "", false, false);
+      oCustomProperty.AddParameter3("FiltersMessage", (siVariantType)8, "", "", "", false, true);
       Refresh(oCustomProperty, in_ctxt);
       return true;
     }
-    public bool DefineLayout(Softimage.XSIOM.Context in_ctxt)
+    public bool DefineLayout(Context in_ctxt)
     {
-      Softimage.XSIOM.PPGLayout oLayout = null;
-      Softimage.XSIOM.PPGItem oItem = null;
-      oLayout = (Softimage.XSIOM.PPGLayout)in_ctxt.Source;
+      PPGLayout oLayout = null;
+      PPGItem oItem = null;
+      oLayout = (PPGLayout)in_ctxt.Source;
       oLayout.Clear();
 
       //Refresh button
@@ -133,7 +133,7 @@ public class ActionEditor : Base
         oLayout.EndGroup();
 
         // List of filters
-        Softimage.XSIOM.PPGItem ListBox = oLayout.AddItem("NameFilters", "Names filters", "ListBox");
+        PPGItem ListBox = oLayout.AddItem("NameFilters", "Names filters", "ListBox");
         ListBox.SetAttribute("MultiSelectionListBox", false);
         ListBox.SetAttribute("CY", 50);
         ListBox.SetAttribute("NoLabel", true);
@@ -165,26 +165,26 @@ public class ActionEditor : Base
       return true;
     }
 
-    public bool PPGEvent(Softimage.XSIOM.Context in_ctxt)
+    public bool PPGEvent(Context in_ctxt)
     {
-      Softimage.XSIOM.PPGEventContext oContext = (Softimage.XSIOM.PPGEventContext)in_ctxt;
-      Softimage.XSIOM.siPPGEventID eventID = oContext.EventID;
+      PPGEventContext oContext = (PPGEventContext)in_ctxt;
+      siPPGEventID eventID = oContext.EventID;
 
-      if (eventID == Softimage.XSIOM.siPPGEventID.siOnInit)
+      if (eventID == siPPGEventID.siOnInit)
       {
-        Softimage.XSIOM.CustomProperty oCustomProp01 = (Softimage.XSIOM.CustomProperty)oContext.Source;
+        CustomProperty oCustomProp01 = (CustomProperty)oContext.Source;
         // The binding is rebuilt when the page opens, so the grid follows whatever action is
         // selected at that moment.
         Refresh(oCustomProp01, in_ctxt);
       }
-      else if (eventID == Softimage.XSIOM.siPPGEventID.siOnClosed)
+      else if (eventID == siPPGEventID.siOnClosed)
       {
-        Softimage.XSIOM.CustomProperty oCustomProp01 = (Softimage.XSIOM.CustomProperty)oContext.Source;
+        CustomProperty oCustomProp01 = (CustomProperty)oContext.Source;
         Log("OnClosed called for " + oCustomProp01.FullName);
       }
-      else if (eventID == Softimage.XSIOM.siPPGEventID.siButtonClicked)
+      else if (eventID == siPPGEventID.siButtonClicked)
       {
-        Softimage.XSIOM.CustomProperty oCustomProp01 = (Softimage.XSIOM.CustomProperty)oContext.Source;
+        CustomProperty oCustomProp01 = (CustomProperty)oContext.Source;
         String button = (String)oContext.GetAttribute("Button");
         switch (button)
         {
@@ -258,7 +258,7 @@ public class ActionEditor : Base
             if (SortCols.Count > 0)
             {
               // Get Grid Data
-              Softimage.XSIOM.GridData GD = oCustomProp01.Parameters["Grid"].get_Value(0) as Softimage.XSIOM.GridData;
+              GridData GD = oCustomProp01.Parameters["Grid"].get_Value(0) as GridData;
 
               // Get Column name
               string Col = GD.GetColumnLabel(SortCols[0]);
@@ -300,10 +300,10 @@ public class ActionEditor : Base
 
         }
       }
-      else if (eventID == Softimage.XSIOM.siPPGEventID.siParameterChange)
+      else if (eventID == siPPGEventID.siParameterChange)
       {
-        Softimage.XSIOM.Parameter changedParam = (Softimage.XSIOM.Parameter)oContext.Source;
-        Softimage.XSIOM.CustomProperty oCustomProp01 = (Softimage.XSIOM.CustomProperty)changedParam.Parent;
+        Parameter changedParam = (Parameter)oContext.Source;
+        CustomProperty oCustomProp01 = (CustomProperty)changedParam.Parent;
         String changedParamScriptName = changedParam.ScriptName;
         switch (changedParamScriptName)
         {
@@ -327,9 +327,9 @@ public class ActionEditor : Base
       return true;
     }
 
-    private void Refresh(Softimage.XSIOM.CustomProperty prop, Softimage.XSIOM.Context in_ctxt)
+    private void Refresh(CustomProperty prop, Context in_ctxt)
     {
-      InitBinding((Softimage.XSIOM.GridData)prop.Parameters["Grid"].get_Value(0),
+      InitBinding((GridData)prop.Parameters["Grid"].get_Value(0),
       prop.PPGLayout["Grid"],
       prop.Parameters["DisplayItems"],
       prop.Parameters["AllItems"],
@@ -350,8 +350,8 @@ public class ActionEditor : Base
     }
 
 
-    private void InitBinding(Softimage.XSIOM.GridData inGrid, Softimage.XSIOM.PPGItem inGridItem, Softimage.XSIOM.Parameter inDisplayItemsParam, Softimage.XSIOM.Parameter inMaxItemsParam, Softimage.XSIOM.Parameter inCurPageParam, Softimage.XSIOM.Parameter inPagesParam,
-      Softimage.XSIOM.Parameter inSearchParam, Softimage.XSIOM.Parameter inReplaceParam, Softimage.XSIOM.Parameter inFilterColumnParam, Softimage.XSIOM.Parameter inFilterExcludeParam, Softimage.XSIOM.Parameter inFilterOperatorParam, Softimage.XSIOM.Parameter inFilterValueParam, Softimage.XSIOM.Parameter inFilterMessageParam, Softimage.XSIOM.Parameter inFilterActiveParam)
+    private void InitBinding(GridData inGrid, PPGItem inGridItem, Parameter inDisplayItemsParam, Parameter inMaxItemsParam, Parameter inCurPageParam, Parameter inPagesParam,
+      Parameter inSearchParam, Parameter inReplaceParam, Parameter inFilterColumnParam, Parameter inFilterExcludeParam, Parameter inFilterOperatorParam, Parameter inFilterValueParam, Parameter inFilterMessageParam, Parameter inFilterActiveParam)
     {
       if (Binder == null)
       {
@@ -385,18 +385,18 @@ public class ActionEditor : Base
       List<ActionObj> objs = new List<ActionObj>();
       //Get selected actions
       XSIApplication xsi = GetXSI();
-      Softimage.XSIOM.XSICollection selObjs = (Softimage.XSIOM.XSICollection)xsi.ExecuteCommand("GetValue", new object[] { "SelectionList" });
+      XSICollection selObjs = (XSICollection)xsi.ExecuteCommand("GetValue", new object[] { "SelectionList" });
       if (selObjs.Count > 0)
       {
         // if first element is an Action Source
-        if (selObjs.get_Items(0) is Softimage.XSIOM.ActionSource)
+        if (selObjs.get_Items(0) is ActionSource)
         {
           // Store actionsource to be accessed by search, replace, delete functions
-          ASource = selObjs.get_Items(0) as Softimage.XSIOM.ActionSource;
+          ASource = selObjs.get_Items(0) as ActionSource;
 
 
           //For each item in action add a line in Grid
-          foreach (Softimage.XSIOM.AnimationSourceItem item in ASource.SourceItems)
+          foreach (AnimationSourceItem item in ASource.SourceItems)
           {
             objs.Add(new ActionObj(item));
 
@@ -414,8 +414,8 @@ public class ActionEditor : Base
 class ActionObj
 {
   // reference to Action item
-  private Softimage.XSIOM.AnimationSourceItem Item;
-  public ActionObj(Softimage.XSIOM.AnimationSourceItem inItem)
+  private AnimationSourceItem Item;
+  public ActionObj(AnimationSourceItem inItem)
   {
     Item = inItem;
   }
@@ -456,18 +456,18 @@ class ActionObj
       {
         // Each supported kind of source is turned into one text value for the grid; any other kind
         // falls through to "Unknown".
-        if (Item.Source is Softimage.XSIOM.StaticSource)
+        if (Item.Source is StaticSource)
         {
-          Softimage.XSIOM.StaticSource SS = Item.Source as Softimage.XSIOM.StaticSource;
+          StaticSource SS = Item.Source as StaticSource;
           return SS.Value.ToString();
         }
-        else if (Item.Source is Softimage.XSIOM.FCurve)
+        else if (Item.Source is FCurve)
         {
           return "FCurve";
         }
-        else if (Item.Source is Softimage.XSIOM.Expression)
+        else if (Item.Source is Expression)
         {
-          Softimage.XSIOM.Expression Exp = Item.Source as Softimage.XSIOM.Expression;
+          Expression Exp = Item.Source as Expression;
           return (String)Exp.Parameters["Definition"].get_Value(0);
         }
       }
@@ -483,9 +483,9 @@ class ActionObj
     {
       try
       {
-        if (Item.Source is Softimage.XSIOM.StaticSource)
+        if (Item.Source is StaticSource)
         {
-          Softimage.XSIOM.StaticSource SS = Item.Source as Softimage.XSIOM.StaticSource;
+          StaticSource SS = Item.Source as StaticSource;
           // The new text is parsed into the same type the static value already holds, so editing
           // the cell cannot change that type; a value of any other type is left untouched.
           switch (SS.Value.GetType().ToString())

@@ -6,7 +6,7 @@ using Softimage.XSIOM;
 //================ Expression object
 class ExprObj
 {
-    internal Softimage.XSIOM.Expression mObj;
+    internal Expression mObj;
 
     //========== Public Props ===============
     public string FullName
@@ -130,7 +130,7 @@ class ExprObj
     }
 
     //==========================
-    public ExprObj(Softimage.XSIOM.Expression inObj)
+    public ExprObj(Expression inObj)
     {
         mObj = inObj;
     }
