@@ -9,35 +9,35 @@ public class ActionEditor : Base
     private ActionSource ASource;
     public bool Define(Context in_ctxt)
     {
-      CustomProperty oCustomProperty = null;
+      CustomProperty oCustomProperty;
       oCustomProperty = (CustomProperty)in_ctxt.Source;
       oCustomProperty.AddGridParameter("Grid");
       // DisplayItems is the page size: default 30, range 1 to 250.
-      oCustomProperty.AddParameter2("DisplayItems", (siVariantType)3, 30, 1, 0xfa, 1, 100, (siParamClassification)32768);
+      oCustomProperty.AddParameter2("DisplayItems", siVariantType.siInt4, 30, 1, 250, 1, 100, siParamClassification.siClassifUnknown);
       // AllItems holds text in the form "shown / total", starting at "0 / 0".
-      oCustomProperty.AddParameter2("AllItems", (siVariantType)8, "0 / 0", "", "", "", "", (siParamClassification)32768, 2);
+      oCustomProperty.AddParameter2("AllItems", siVariantType.siString, "0 / 0", "", "", "", "", siParamClassification.siClassifUnknown, 2);
       // CurPage and Pages both allow values from 0 to 1,000,000; Pages, like AllItems, is created
       // with an extra trailing argument.
-      oCustomProperty.AddParameter2("CurPage", (siVariantType)3, 0, 0, 0xf4240, 0, 0xf4240, (siParamClassification)32768);
-      oCustomProperty.AddParameter2("Pages", (siVariantType)3, 0, 0, 0xf4240, 0, 0xf4240, (siParamClassification)32768, 2);
-      oCustomProperty.AddParameter3("EditSearch", (siVariantType)8, "", "", "", false, false);
-      oCustomProperty.AddParameter3("EditReplace", (siVariantType)8, "", "", "", false, false);
-      oCustomProperty.AddParameter3("FilterName", (siVariantType)8, "", null, null, false, true);
-      oCustomProperty.AddParameter3("FilterActive", (siVariantType)11, false, false, true, false, false);
+      oCustomProperty.AddParameter2("CurPage", siVariantType.siInt4, 0, 0, 1000000, 0, 1000000, siParamClassification.siClassifUnknown);
+      oCustomProperty.AddParameter2("Pages", siVariantType.siInt4, 0, 0, 1000000, 0, 1000000, siParamClassification.siClassifUnknown, 2);
+      oCustomProperty.AddParameter3("EditSearch", siVariantType.siString, "", "", "", false, false);
+      oCustomProperty.AddParameter3("EditReplace", siVariantType.siString, "", "", "", false, false);
+      oCustomProperty.AddParameter3("FilterName", siVariantType.siString, "", null, null, false, true);
+      oCustomProperty.AddParameter3("FilterActive", siVariantType.siBool, false, false, true, false, false);
       // FilterExclude holds the text "true" or "false", taken from the Is / Is not combo below,
       // and not a boolean.
-      oCustomProperty.AddParameter3("FilterExclude", (siVariantType)8, "true", null, null, false, false);
-      oCustomProperty.AddParameter3("FilterOperator", (siVariantType)8, "Equals", "", "", false, false);
-      oCustomProperty.AddParameter3("FilterValue", (siVariantType)8, "ObjectName", "", "", false, false);
-      oCustomProperty.AddParameter3("NameFilters", (siVariantType)8, "", "", "", false, false);
-      oCustomProperty.AddParameter3("FiltersMessage", (siVariantType)8, "", "", "", false, true);
+      oCustomProperty.AddParameter3("FilterExclude", siVariantType.siString, "true", null, null, false, false);
+      oCustomProperty.AddParameter3("FilterOperator", siVariantType.siString, "Equals", "", "", false, false);
+      oCustomProperty.AddParameter3("FilterValue", siVariantType.siString, "ObjectName", "", "", false, false);
+      oCustomProperty.AddParameter3("NameFilters", siVariantType.siString, "", "", "", false, false);
+      oCustomProperty.AddParameter3("FiltersMessage", siVariantType.siString, "", "", "", false, true);
       Refresh(oCustomProperty, in_ctxt);
       return true;
     }
     public bool DefineLayout(Context in_ctxt)
     {
-      PPGLayout oLayout = null;
-      PPGItem oItem = null;
+      PPGLayout oLayout;
+      PPGItem oItem;
       oLayout = (PPGLayout)in_ctxt.Source;
       oLayout.Clear();
 
