@@ -110,7 +110,7 @@ public class ActionEditor : Base
         oItem.SetAttribute("NoSlider", true);
         oItem.SetAttribute("CX", 100);
 
-        // Pages numnber
+        // Pages number
         oItem = oLayout.AddItem("Pages", "/", "Number");
         oItem.SetAttribute("NoSlider", true);
         oItem.SetAttribute("CX", 100);
@@ -172,24 +172,24 @@ public class ActionEditor : Base
 
       if (eventID == siPPGEventID.siOnInit)
       {
-        CustomProperty oCustomProp01 = (CustomProperty)oContext.Source;
+        CustomProperty oCustomProp = (CustomProperty)oContext.Source;
         // The binding is rebuilt when the page opens, so the grid follows whatever action is
         // selected at that moment.
-        Refresh(oCustomProp01, in_ctxt);
+        Refresh(oCustomProp, in_ctxt);
       }
       else if (eventID == siPPGEventID.siOnClosed)
       {
-        CustomProperty oCustomProp01 = (CustomProperty)oContext.Source;
-        Log("OnClosed called for " + oCustomProp01.FullName);
+        CustomProperty oCustomProp = (CustomProperty)oContext.Source;
+        Log("OnClosed called for " + oCustomProp.FullName);
       }
       else if (eventID == siPPGEventID.siButtonClicked)
       {
-        CustomProperty oCustomProp01 = (CustomProperty)oContext.Source;
+        CustomProperty oCustomProp = (CustomProperty)oContext.Source;
         String button = (String)oContext.GetAttribute("Button");
         switch (button)
         {
           case "Refresh":
-            Refresh(oCustomProp01, in_ctxt);
+            Refresh(oCustomProp, in_ctxt);
             break;
           case "Undo":
             // When no more undo available, Binder.Undo() function return false
@@ -210,12 +210,12 @@ public class ActionEditor : Base
           case "Remove":
             Binder.SaveSelection();
 
-            // Get selected cells of next target (remove dupplicates)
+            // Get selected cells of next target (remove duplicates)
             List<int[]> indices = Binder.Selection.SelectedCells;
 
             List<int> selectedRows = new List<int>();
             String selection = "";
-            // Sort selected rows (remove dupplicate and save list)
+            // Sort selected rows (remove duplicate and save list)
             foreach (int[] itemToDelete in indices)
             {
 
@@ -227,21 +227,19 @@ public class ActionEditor : Base
                 // Column 1 of a row's Values is the Target column (Active, Target, Type, Source in
                 // that order), so each distinct selected row contributes its target name followed
                 // by a comma, e.g. "a.posx,a.posy,".
-                selection += (String)((Object[])Binder.Rows[Binder.DisplayedRows[itemToDelete[1]]].Values)[1] + ",";
+                selection += (String)Binder.Rows[Binder.DisplayedRows[itemToDelete[1]]].Values[1] + ",";
 
               }
             }
 
             if (selection != "")
             {
-              String Cmd = "RemoveActionItem";
               // The trailing comma is cut off here, which is why the empty selection case must be
               // caught above: Substring(0, -1) would throw.
-              Object[] cmdArgs = new Object[] { ASource.FullName, selection.Substring(0, selection.Length - 1) };
-              GetXSI().ExecuteCommand(Cmd, cmdArgs);
+              GetXSI().ExecuteCommand("RemoveActionItem", new Object[] { ASource.FullName, selection.Substring(0, selection.Length - 1) });
               // Items were removed from the action, so the grid source must be rebuilt before the
               // saved selection is restored.
-              Refresh(oCustomProp01, in_ctxt);
+              Refresh(oCustomProp, in_ctxt);
               Binder.RedoSelection();
             }
             else
@@ -258,7 +256,7 @@ public class ActionEditor : Base
             if (SortCols.Count > 0)
             {
               // Get Grid Data
-              GridData GD = oCustomProp01.Parameters["Grid"].get_Value(0) as GridData;
+              GridData GD = oCustomProp.Parameters["Grid"].get_Value(0) as GridData;
 
               // Get Column name
               string Col = GD.GetColumnLabel(SortCols[0]);
@@ -274,27 +272,27 @@ public class ActionEditor : Base
           case "GetColumnFilters":
             Binder.GetColumn();
             // Refresh Listbox items
-            oCustomProp01.PPGLayout["NameFilters"].UIItems = (Object[])Binder.GetFilters((String)oCustomProp01.Parameters["FilterName"].get_Value(0));
+            oCustomProp.PPGLayout["NameFilters"].UIItems = Binder.GetFilters((String)oCustomProp.Parameters["FilterName"].get_Value(0));
             in_ctxt.SetAttribute("Refresh", true);
             break;
           case "AddFilter":
-            String Column = (String)oCustomProp01.Parameters["FilterName"].get_Value(0);
+            String Column = (String)oCustomProp.Parameters["FilterName"].get_Value(0);
             Binder.AddFilter(Column);
             // Refresh Listbox items
-            oCustomProp01.PPGLayout["NameFilters"].UIItems = (Object[])Binder.GetFilters(Column);
+            oCustomProp.PPGLayout["NameFilters"].UIItems = Binder.GetFilters(Column);
             in_ctxt.SetAttribute("Refresh", true);
             break;
           case "RemoveFilter":
             int NameFilter;
             // return false if filter value is not a number
-            if (!Int32.TryParse((String)oCustomProp01.Parameters["NameFilters"].get_Value(0), out NameFilter))
+            if (!Int32.TryParse((String)oCustomProp.Parameters["NameFilters"].get_Value(0), out NameFilter))
               break;
 
-            String ColName = (String)oCustomProp01.Parameters["FilterName"].get_Value(0);
+            String ColName = (String)oCustomProp.Parameters["FilterName"].get_Value(0);
             Binder.RemoveFilter(ColName, NameFilter);
 
             // Refresh Listbox items
-            oCustomProp01.PPGLayout["NameFilters"].UIItems = (Object[])Binder.GetFilters(ColName);
+            oCustomProp.PPGLayout["NameFilters"].UIItems = Binder.GetFilters(ColName);
             in_ctxt.SetAttribute("Refresh", true);
             break;
 
@@ -303,7 +301,7 @@ public class ActionEditor : Base
       else if (eventID == siPPGEventID.siParameterChange)
       {
         Parameter changedParam = (Parameter)oContext.Source;
-        CustomProperty oCustomProp01 = (CustomProperty)changedParam.Parent;
+        CustomProperty oCustomProp = (CustomProperty)changedParam.Parent;
         String changedParamScriptName = changedParam.ScriptName;
         switch (changedParamScriptName)
         {
@@ -384,8 +382,7 @@ public class ActionEditor : Base
     {
       List<ActionObj> objs = new List<ActionObj>();
       //Get selected actions
-      XSIApplication xsi = GetXSI();
-      XSICollection selObjs = (XSICollection)xsi.ExecuteCommand("GetValue", new object[] { "SelectionList" });
+      XSICollection selObjs = (XSICollection)GetXSI().ExecuteCommand("GetValue", new object[] { "SelectionList" });
       if (selObjs.Count > 0)
       {
         // if first element is an Action Source

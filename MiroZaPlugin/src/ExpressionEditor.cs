@@ -85,7 +85,7 @@ public class ExpressionEditor : Base
 		oListItem.SetAttribute("MultiSelectionListBox", true);
 		oListItem.SetAttribute("CY", 96);
 		oLayout.EndGroup();
-		// oItem still holds the Actions group from line 64, because the controls added since then
+		// oItem still holds the Actions group added above, because the controls added since then
 		// were not assigned to it (the list box went to oListItem). So this width applies to the
 		// whole Actions column, not to the last control added.
 		oItem.SetAttribute("WidthPercentage", 16);
@@ -210,7 +210,7 @@ public class ExpressionEditor : Base
 						{
 							// Index 0 is FullName, the first column added in InitBinding.
 							// Reordering the AddColumn calls shifts these indices.
-							string mParamName = (string)((object[])Binder.Rows[Binder.DisplayedRows[cell[1]]].Values)[0];
+							string mParamName = (string)Binder.Rows[Binder.DisplayedRows[cell[1]]].Values[0];
 							object objToSelect = GetXSI().Dictionary.GetObject(mParamName ,false);
 							if(objToSelect != null)
 								objsToSelect.Add(objToSelect);
@@ -236,7 +236,7 @@ public class ExpressionEditor : Base
 						{
 							// The Targets cell is read as a comma-separated list of names. Names
 							// that don't resolve to an object are skipped by the null check below.
-							string mTargets = (string)((object[])Binder.Rows[Binder.DisplayedRows[cell[1]]].Values)[5];
+							string mTargets = (string)Binder.Rows[Binder.DisplayedRows[cell[1]]].Values[5];
 							string[] arrTargets = mTargets.Split(",".ToCharArray());
 							foreach (string target in arrTargets) 
 							{
@@ -256,8 +256,7 @@ public class ExpressionEditor : Base
 				break;
 			case "GetColumnFilters":
 				Binder.GetColumn();
-				object[] mColFilters = Binder.GetFilters((string)prop.Parameters["FilterName"].Value);
-				prop.PPGLayout["NameFilters"].UIItems = mColFilters;
+				prop.PPGLayout["NameFilters"].UIItems = Binder.GetFilters((string)prop.Parameters["FilterName"].Value);
 				// The UIItems of the filter list changed, so the page must be redrawn to show
 				// them.
 				in_ctxt.SetAttribute("Refresh", true);
@@ -265,8 +264,7 @@ public class ExpressionEditor : Base
 			case "AddFilter":
 				string mColName = (string)prop.Parameters["FilterName"].Value;
 				Binder.AddFilter(mColName);
-				object[] mColFilters2 = Binder.GetFilters(mColName);
-				prop.PPGLayout["NameFilters"].UIItems = mColFilters2;
+				prop.PPGLayout["NameFilters"].UIItems = Binder.GetFilters(mColName);
 				in_ctxt.SetAttribute("Refresh", true);
 				break;
 			case "RemoveFilter":
@@ -278,8 +276,7 @@ public class ExpressionEditor : Base
 				{
 					string mColName2 = (string)prop.Parameters["FilterName"].Value;
 					Binder.RemoveFilter(mColName2, mIndexFilter);
-					object[] mColFilters3 = Binder.GetFilters(mColName2);
-					prop.PPGLayout["NameFilters"].UIItems = mColFilters3;
+					prop.PPGLayout["NameFilters"].UIItems = Binder.GetFilters(mColName2);
 					in_ctxt.SetAttribute("Refresh", true);
 				}
 				break;

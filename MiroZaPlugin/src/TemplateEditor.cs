@@ -306,7 +306,7 @@ public class TemplateEditor : Base
                                 // read on the next line.
                                 Binder.GetColumn();
                                 String attribute = (String)oProp.Parameters["FilterName"].get_Value(0);
-                                oProp.PPGLayout["NameFilters"].UIItems = (System.Object[])Binder.GetFilters(attribute);
+                                oProp.PPGLayout["NameFilters"].UIItems = Binder.GetFilters(attribute);
                                 // Needed so the list box redraws with the new UIItems.
                                 in_ctxt.SetAttribute("Refresh", true);
 
@@ -316,7 +316,7 @@ public class TemplateEditor : Base
                             {
                                 String attribute = (String)oProp.Parameters["FilterName"].get_Value(0);
                                 Binder.AddFilter(attribute);
-                                oProp.PPGLayout["NameFilters"].UIItems = (System.Object[])Binder.GetFilters(attribute);
+                                oProp.PPGLayout["NameFilters"].UIItems = Binder.GetFilters(attribute);
                                 in_ctxt.SetAttribute("Refresh", true);
 
                                 break;
@@ -330,7 +330,7 @@ public class TemplateEditor : Base
                                 {
                                     String attribute = (String)oProp.Parameters["FilterName"].get_Value(0);
                                     Binder.RemoveFilter(attribute, SelectedIndex);
-                                    oProp.PPGLayout["NameFilters"].UIItems = (System.Object[])Binder.GetFilters(attribute);
+                                    oProp.PPGLayout["NameFilters"].UIItems = Binder.GetFilters(attribute);
                                     in_ctxt.SetAttribute("Refresh", true);
                                 }
                                 break;
@@ -433,8 +433,8 @@ public class TemplateEditor : Base
         {
             Binder = new XSIDataBinder(inGrid, inGridItem, "Item");
             // Column names must match the From and To properties of TemplateItemObj.
-            Binder.AddColumn("From", false, typeof(System.String));
-            Binder.AddColumn("To", false, typeof(System.String));
+            Binder.AddColumn("From", false, typeof(string));
+            Binder.AddColumn("To", false, typeof(string));
             Binder.InitUI(inDisplayItemsParam, inMaxItemsParam, inCurPageParam, inPagesParam);
         }
 
