@@ -510,9 +510,8 @@ public class DataBindingTest : Base
 	{
 		// get the XSI selection
 		List<TestXSIObj> oObjList = new List<TestXSIObj>();
-		XSIApplication oXSI = GetXSI();
 		// The selection is read through the GetValue command as an XSICollection.
-		XSICollection oSelection = (XSICollection)oXSI.ExecuteCommand("GetValue", new object[] { "SelectionList" });
+		XSICollection oSelection = (XSICollection)GetXSI().ExecuteCommand("GetValue", new object[] { "SelectionList" });
 
 		foreach (Object o in oSelection)
 		{

@@ -156,7 +156,7 @@ public class XSIDataBinder
             // Rounds up. For example, 120 items with a page size of 50 gives 3 pages. Filtering
             // changes ItemsCount and so also changes the page count.
             if (mMaxEntries > 0)
-                return (int)Math.Ceiling((float)ItemsCount / (float)mMaxEntries);
+                return (int)Math.Ceiling((float)ItemsCount / mMaxEntries);
             else
                 return 1;
         }
@@ -195,7 +195,6 @@ public class XSIDataBinder
         Grid.BeginEdit();
         for (int Cnt = 0; Cnt < Columns.Count; Cnt++)
         {
-            XSIDataColumn Col = Columns[Cnt];
             Grid.SetColumnLabel(Cnt, Columns[Cnt].Caption);
             Grid.SetColumnType(Cnt, Columns[Cnt].Type);
             ReadOnlyStr += Columns[Cnt].IsReadOnly ? "1;" : "0;";
@@ -401,8 +400,7 @@ public class XSIDataBinder
 
     public void RefreshFilters()
     {
-        int FilterCount = 0;
-        int MaxEntries = 0;
+        int VisibleCount = 0;
         bool FilterFit = true;
 
         // A row stays visible only if it passes the filters of every column. The first failing
@@ -410,7 +408,6 @@ public class XSIDataBinder
         for (int rowCnt = 0; rowCnt < Rows.Count; rowCnt++)
         {
 
-            FilterCount = 0;
             FilterFit = true;
             foreach (XSIDataColumn Column in Columns)
             {
@@ -419,13 +416,12 @@ public class XSIDataBinder
                     FilterFit = false;
                     break;
                 }
-                FilterCount++;
             }
 
             if (FilterFit)
             {
                 Rows[rowCnt].Visible = true;
-                MaxEntries++;
+                VisibleCount++;
             }
             else
             {
@@ -434,12 +430,11 @@ public class XSIDataBinder
 
         }
         GridUI.RefreshFilterMessage(Columns);
-        mFilteredCount = MaxEntries;
+        mFilteredCount = VisibleCount;
         // Visible rows have changed, so the cached slide-edit baseline must be rebuilt and the page
         // clamped again.
         GridUI.Obsolete = true;
         CurPage = CurPage;
-        return;
     }
 
     public object[] GetFilters(string columnName)
@@ -474,7 +469,6 @@ public class XSIDataBinder
         if (SelectedColumns.Count > 0)
         {
             string ColName = Grid.GetColumnLabel(SelectedColumns[0]);
-            GetcolumnIndex(ColName);
             GridUI.FilterColumnParam.Value = ColName;
         }
     }
@@ -530,9 +524,7 @@ public class XSIDataBinder
 
     public object[] GetValuesFromObject(int ObjIndex)
     {
-        int TotalColumns = Columns.Count;
-        object[] ReturnValues = new object[TotalColumns];
-        int RowCnt = Columns.Count;
+        object[] ReturnValues = new object[Columns.Count];
         foreach (XSIDataColumn Column in Columns)
         {
             // Reads each column through reflection by field name and type. Floating values are
@@ -553,7 +545,6 @@ public class XSIDataBinder
             object[] Values = GetValuesFromObject(i);
             Rows.Add(new XSIDataRow(Values, i));
         }
-        return;
     }
 
     internal void RefreshValues()
@@ -1078,7 +1069,7 @@ internal class History
     {
         get
         {
-            return mHistory[HistoryPosition] as Array;
+            return mHistory[HistoryPosition];
         }
     }
     
