@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Softimage.XSIOM;
 
 public class XSIPlugin : Base
@@ -51,7 +50,7 @@ public class XSIPlugin : Base
 		{
 			if (inObject.GetType() == this.Type)
 			{
-				bool Bool = false;
+				bool IsMatch = false;
 
 				switch (this.Operator)
 				{
@@ -59,28 +58,28 @@ public class XSIPlugin : Base
 						switch (this.Type.ToString())
 						{
 							case "System.String":
-								Bool = (string)inObject == (string)this.Value;
+								IsMatch = (string)inObject == (string)this.Value;
 								if (!this.Exclude)
-									return Bool;
-								return !Bool;
+									return IsMatch;
+								return !IsMatch;
 
 							case "System.Int32":
-								Bool = (int)inObject == (int)this.Value;
+								IsMatch = (int)inObject == (int)this.Value;
 								if (!this.Exclude)
-									return Bool;
-								return !Bool;
+									return IsMatch;
+								return !IsMatch;
 
 							case "System.Double":
-								Bool = (double)inObject == (double)this.Value;
+								IsMatch = (double)inObject == (double)this.Value;
 								if (!this.Exclude)
-									return Bool;
-								return !Bool;
+									return IsMatch;
+								return !IsMatch;
 
 							case "System.Boolean":
-								Bool = (bool)inObject == (bool)this.Value;
+								IsMatch = (bool)inObject == (bool)this.Value;
 								if (!this.Exclude)
-									return Bool;
-								return !Bool;
+									return IsMatch;
+								return !IsMatch;
 						}
 						break;
 
@@ -90,28 +89,28 @@ public class XSIPlugin : Base
 							case "System.String":
 								// Strings are ranked by length, not alphabetically: "abc" is
 								// bigger than "zz".
-								Bool = ((string)inObject).Length > ((string)this.Value).Length;
+								IsMatch = ((string)inObject).Length > ((string)this.Value).Length;
 								if (!this.Exclude)
-									return Bool;
-								return !Bool;
+									return IsMatch;
+								return !IsMatch;
 
 							case "System.Int32":
-								Bool = (int)inObject > (int)this.Value;
+								IsMatch = (int)inObject > (int)this.Value;
 								if (!this.Exclude)
-									return Bool;
-								return !Bool;
+									return IsMatch;
+								return !IsMatch;
 
 							case "System.Double":
-								Bool = (double)inObject > (double)this.Value;
+								IsMatch = (double)inObject > (double)this.Value;
 								if (!this.Exclude)
-									return Bool;
-								return !Bool;
+									return IsMatch;
+								return !IsMatch;
 
 							case "System.Boolean":
-								Bool = (bool)inObject != (bool)this.Value;
+								IsMatch = (bool)inObject != (bool)this.Value;
 								if (!this.Exclude)
-									return Bool;
-								return !Bool;
+									return IsMatch;
+								return !IsMatch;
 						}
 						break;
 
@@ -119,28 +118,28 @@ public class XSIPlugin : Base
 						switch (this.Type.ToString())
 						{
 							case "System.String":
-								Bool = ((string)inObject).Length >= ((string)this.Value).Length;
+								IsMatch = ((string)inObject).Length >= ((string)this.Value).Length;
 								if (!this.Exclude)
-									return Bool;
-								return !Bool;
+									return IsMatch;
+								return !IsMatch;
 
 							case "System.Int32":
-								Bool = (int)inObject >= (int)this.Value;
+								IsMatch = (int)inObject >= (int)this.Value;
 								if (!this.Exclude)
-									return Bool;
-								return !Bool;
+									return IsMatch;
+								return !IsMatch;
 
 							case "System.Double":
-								Bool = (double)inObject >= (double)this.Value;
+								IsMatch = (double)inObject >= (double)this.Value;
 								if (!this.Exclude)
-									return Bool;
-								return !Bool;
+									return IsMatch;
+								return !IsMatch;
 
 							case "System.Boolean":
-								Bool = (bool)inObject != (bool)this.Value;
+								IsMatch = (bool)inObject != (bool)this.Value;
 								if (!this.Exclude)
-									return Bool;
-								return !Bool;
+									return IsMatch;
+								return !IsMatch;
 						}
 						break;
 
@@ -148,28 +147,28 @@ public class XSIPlugin : Base
 						switch (this.Type.ToString())
 						{
 							case "System.String":
-								Bool = ((string)inObject).Length < ((string)this.Value).Length;
+								IsMatch = ((string)inObject).Length < ((string)this.Value).Length;
 								if (!this.Exclude)
-									return Bool;
-								return !Bool;
+									return IsMatch;
+								return !IsMatch;
 
 							case "System.Int32":
-								Bool = (int)inObject < (int)this.Value;
+								IsMatch = (int)inObject < (int)this.Value;
 								if (!this.Exclude)
-									return Bool;
-								return !Bool;
+									return IsMatch;
+								return !IsMatch;
 
 							case "System.Double":
-								Bool = (double)inObject < (double)this.Value;
+								IsMatch = (double)inObject < (double)this.Value;
 								if (!this.Exclude)
-									return Bool;
-								return !Bool;
+									return IsMatch;
+								return !IsMatch;
 
 							case "System.Boolean":
-								Bool = (bool)inObject != (bool)this.Value;
+								IsMatch = (bool)inObject != (bool)this.Value;
 								if (!this.Exclude)
-									return Bool;
-								return !Bool;
+									return IsMatch;
+								return !IsMatch;
 						}
 						break;
 
@@ -177,28 +176,28 @@ public class XSIPlugin : Base
 						switch (this.Type.ToString())
 						{
 							case "System.String":
-								Bool = ((string)inObject).Length <= ((string)this.Value).Length;
+								IsMatch = ((string)inObject).Length <= ((string)this.Value).Length;
 								if (!this.Exclude)
-									return Bool;
-								return !Bool;
+									return IsMatch;
+								return !IsMatch;
 
 							case "System.Int32":
-								Bool = (int)inObject <= (int)this.Value;
+								IsMatch = (int)inObject <= (int)this.Value;
 								if (!this.Exclude)
-									return Bool;
-								return !Bool;
+									return IsMatch;
+								return !IsMatch;
 
 							case "System.Double":
-								Bool = (double)inObject <= (double)this.Value;
+								IsMatch = (double)inObject <= (double)this.Value;
 								if (!this.Exclude)
-									return Bool;
-								return !Bool;
+									return IsMatch;
+								return !IsMatch;
 
 							case "System.Boolean":
-								Bool = (bool)inObject != (bool)this.Value;
+								IsMatch = (bool)inObject != (bool)this.Value;
 								if (!this.Exclude)
-									return Bool;
-								return !Bool;
+									return IsMatch;
+								return !IsMatch;
 						}
 						break;
 
@@ -207,28 +206,28 @@ public class XSIPlugin : Base
 						{
 							case "System.String":
 								// String.Contains is an ordinal, case-sensitive substring test.
-								Bool = ((string)inObject).Contains((string)this.Value);
+								IsMatch = ((string)inObject).Contains((string)this.Value);
 								if (!this.Exclude)
-									return Bool;
-								return !Bool;
+									return IsMatch;
+								return !IsMatch;
 
 							case "System.Int32":
-								Bool = (int)inObject > (int)this.Value;
+								IsMatch = (int)inObject > (int)this.Value;
 								if (!this.Exclude)
-									return Bool;
-								return !Bool;
+									return IsMatch;
+								return !IsMatch;
 
 							case "System.Double":
-								Bool = (double)inObject > (double)this.Value;
+								IsMatch = (double)inObject > (double)this.Value;
 								if (!this.Exclude)
-									return Bool;
-								return !Bool;
+									return IsMatch;
+								return !IsMatch;
 
 							case "System.Boolean":
-								Bool = (bool)inObject == (bool)this.Value;
+								IsMatch = (bool)inObject == (bool)this.Value;
 								if (!this.Exclude)
-									return Bool;
-								return !Bool;
+									return IsMatch;
+								return !IsMatch;
 						}
 						break;
 				}
@@ -294,8 +293,7 @@ public class XSIPlugin : Base
 
 			public void AddFilter(object inValue, Type inType, bool inExclude, FilterOperator inOperator)
 			{
-				ColumnFilter Cf = new ColumnFilter(inValue, inType, inExclude, inOperator);
-				this.Filters.Add(Cf);
+				this.Filters.Add(new ColumnFilter(inValue, inType, inExclude, inOperator));
 			}
 
 			/// <summary>
@@ -364,16 +362,16 @@ public class XSIPlugin : Base
 						else
 							return Math.Round((double)newValue, 3);
 						break;
-            case "System.Single":
-              if (newValue is string)
-              {
-                float val;
-                if (float.TryParse((string)newValue, out val))
-                  return (float)Math.Round((double)val, 3);
-              }
-              else
-                return (float)Math.Round(Convert.ToDouble(newValue), 3);
-              break;
+					case "System.Single":
+						if (newValue is string)
+						{
+							float val;
+							if (float.TryParse((string)newValue, out val))
+								return (float)Math.Round(val, 3);
+						}
+						else
+							return (float)Math.Round(Convert.ToDouble(newValue), 3);
+						break;
 				}
 				return null;
 
