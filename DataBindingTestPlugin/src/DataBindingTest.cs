@@ -134,7 +134,7 @@ public class DataBindingTest : Base
 		oLayout.AddGroup("Filters", true, 0);
 		oLayout.AddRow();
 
-		// add groupd and rows to group all thoses elements to the left
+		// add group and rows to group all those elements to the left
 		oItem = oLayout.AddGroup("", false, 0);
 		oItem.SetAttribute("NoLabel", true);
 		oLayout.AddButton("GetColumnFilters", "Get filters on selected column");
